@@ -1,0 +1,18 @@
+using Cirrious.CrossCore.Plugins;
+using Acr.MvvmCross.Plugins.UserDialogs;
+using Cirrious.MvvmCross.ViewModels;
+using RalsaLix.Common.Conventions;
+
+namespace RalsaLix.Core.ViewModels
+{
+    /// <summary>
+    /// Placeholder view model with no state.
+    /// </summary>
+    public class DeviceListViewModel 
+        : MvxViewModel
+    {
+        public DeviceListViewModel()
+        {
+        }
+    }
+}
