@@ -1,7 +1,5 @@
-using Cirrious.CrossCore.Plugins;
 using Acr.MvvmCross.Plugins.UserDialogs;
 using Cirrious.MvvmCross.ViewModels;
-using RalsaLix.Common.Conventions;
 
 namespace RalsaLix.Core.ViewModels
 {

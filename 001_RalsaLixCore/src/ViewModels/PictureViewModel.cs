@@ -6,7 +6,7 @@ namespace RalsaLix.Core.ViewModels
     /// <summary>
     /// Shows one image with a caption, both taken from navigation parameters.
     /// </summary>
-    public class PictureViewModel : Common.ViewModels.BaseViewModel
+    public class PictureViewModel : RalsaLix.Common.ViewModels.BaseViewModel
     {
         /// <summary>
         /// Called by MvvmCross with the Nav values when the view model is shown.

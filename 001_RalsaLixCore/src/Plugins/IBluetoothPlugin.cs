@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace RalsaLix.Core.Plugins
+{
+	public interface IBluetoothPlugin
+	{
+		Task ConnectAsync();
+	}
+}

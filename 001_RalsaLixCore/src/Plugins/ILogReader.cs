@@ -1,0 +1,7 @@
+namespace RalsaLix.Core.Plugins
+{
+	public interface ILogReader
+	{
+		string ReadAll();
+	}
+}

@@ -1,0 +1,7 @@
+namespace RalsaLix.Core.Plugins
+{
+	public interface IVersionPlugin
+	{
+		string FullVersion { get; }
+	}
+}
