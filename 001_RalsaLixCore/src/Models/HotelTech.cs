@@ -17,5 +17,6 @@ namespace RalsaLix.Core.Models
 		public string RoomId { get; set; }
 		public DateTime? CheckedIn { get; set; }
 		public DateTime? CheckedOut { get; set; }
+		public bool IsSynced { get; set; }
 	}
 }

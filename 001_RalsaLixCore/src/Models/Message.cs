@@ -13,5 +13,6 @@ namespace RalsaLix.Core.Models
 		public string SenderName { get; set; }
 		public DateTime SentDateTime { get; set; }
 		public string Text { get; set; }
+		public bool IsSynced { get; set; }
 	}
 }

@@ -14,5 +14,7 @@ namespace RalsaLix.Core.Models
 		public string Who { get; set; }
 		public DateTime CreatedDateTimeUtc { get; set; }
 		public DateTime ModifiedDateTimeUtc { get; set; }
+		public bool IsDeleted { get; set; }
+		public bool IsSynced { get; set; }
 	}
 }

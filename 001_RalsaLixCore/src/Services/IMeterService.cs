@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using RalsaLix.Core.Models;
 
@@ -10,5 +11,7 @@ namespace RalsaLix.Core.Services
 		void StopScan();
 		ChannelScan GetCurrentScan();
 		ChannelScan GetLatestScan(string scanItemId);
+		IList<ChannelScan> GetScans();
+		void DeleteScan(int id);
 	}
 }

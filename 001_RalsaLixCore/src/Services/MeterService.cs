@@ -508,5 +508,21 @@ namespace RalsaLix.Core.Services
         {
             IsScanning = false;
         }
+
+        public IList<ChannelScan> GetScans()
+        {
+            using (var connection = _dataStore.OpenConnection())
+            {
+                return connection.Table<ChannelScan>().OrderByDescending(x => x.Id).ToList();
+            }
+        }
+
+        public void DeleteScan(int id)
+        {
+            using (var connection = _dataStore.OpenConnection())
+            {
+                connection.Execute("delete from ChannelScan where Id = ?", id);
+            }
+        }
     }
 }

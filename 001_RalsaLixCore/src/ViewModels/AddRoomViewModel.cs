@@ -235,7 +235,7 @@ namespace RalsaLix.Core.ViewModels
                         // 100.
                         if (floorOffset == 0)
                             floorOffset = 100;
-                        var floorString = "";
+                        var floorString = floor;
                         int roomNum;
                         if (int.TryParse(roomString, out roomNum)) 
                         {

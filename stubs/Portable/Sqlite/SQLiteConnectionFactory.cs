@@ -39,6 +39,8 @@ namespace Cirrious.MvvmCross.Community.Plugins.Sqlite
         {
             public Connection(string path) : base(path)
             {
+                // Other connections to the same file wait for its lock rather than fail at once.
+                BusyTimeout = System.TimeSpan.FromSeconds(10);
             }
         }
     }
