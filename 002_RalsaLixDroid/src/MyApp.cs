@@ -3,9 +3,7 @@ using Android.App;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using ModernHttpClient;
 using RalsaLix.Core.Services;
-using RalsaLix.Droid.JsonConverters;
 using Com.Example.Disablemenukey;
 
 namespace RalsaLix.Droid

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Reflection;
 using Android.App;
 
-namespace RalsaLix.AndroidHost
+namespace RalsaLix.Host
 {
     public static class Program
     {

@@ -14,15 +14,37 @@ using Android.Views;
 using Android.Widget;
 using Cirrious.MvvmCross.Binding.Droid.Views;
 
-namespace RalsaLix.AndroidHost
+namespace RalsaLix.Host
 {
     public static class Screen
     {
         /// <summary>Starts the app whose Application class is in the app's assembly, on this thread.</summary>
         public static void Start(string dataFolder)
         {
+            // The screen is printed once the requests under way have answered.
+            RalsaLix.Core.Services.HttpClientFactory.Get = () => new System.Net.Http.HttpClient(new TrackingHandler());
             var app = Assembly.Load("RalsaLix.Droid").GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             AndroidHost.Start(app, dataFolder);
+        }
+
+        private class TrackingHandler : System.Net.Http.DelegatingHandler
+        {
+            public TrackingHandler() : base(new System.Net.Http.HttpClientHandler())
+            {
+            }
+
+            protected override async System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+            {
+                AndroidHost.BeginWork();
+                try
+                {
+                    return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
+                }
+                finally
+                {
+                    AndroidHost.EndWork();
+                }
+            }
         }
 
         /// <summary>The views a user sees: a closed drawer hides its drawer, a pager shows its current page.</summary>
@@ -45,20 +67,23 @@ namespace RalsaLix.AndroidHost
 
         private static string Name(View view) => view.Id == 0 ? null : ResourceMap.Name(view.Id) ?? view.Id.ToString();
 
-        /// <summary>The visible view with that id name, else the one showing that text.</summary>
+        /// <summary>The visible view with that id name, or "#N" (the Nth visible view, as printed), else the one showing that text.</summary>
         public static View Find(string id)
         {
             var views = Visible(AndroidHost.CurrentActivity?.ContentView).ToList();
+            if (id.StartsWith("#") && int.TryParse(id.Substring(1), out var index) && index < views.Count)
+                return views[index];
             return views.FirstOrDefault(v => Name(v) == id) ?? views.FirstOrDefault(v => (v as TextView)?.Text == id)
                 ?? throw new ArgumentException("No view " + id + " on this screen");
         }
 
         public static string Execute(string line)
         {
-            var parts = line.Trim().Split(new[] { ' ' }, 3);
-            var command = parts[0];
-            var id = parts.Length > 1 ? parts[1] : null;
-            var rest = parts.Length > 2 ? parts[2] : null;
+            // An id with spaces is quoted: tap "Sign in".
+            var match = System.Text.RegularExpressions.Regex.Match(line.Trim(), "^(\\S+)(?:\\s+(\"[^\"]*\"|\\S+))?(?:\\s+(.*))?$");
+            var command = match.Groups[1].Value;
+            var id = match.Groups[2].Success ? match.Groups[2].Value.Trim('"') : null;
+            var rest = match.Groups[3].Success ? match.Groups[3].Value : null;
             try
             {
                 switch (command)
@@ -124,9 +149,10 @@ namespace RalsaLix.AndroidHost
             var text = new StringBuilder();
             var activity = AndroidHost.CurrentActivity;
             text.AppendLine(activity == null ? "== (no activity)" : "== " + activity.Title + " (" + activity.GetType().Name + ")");
-            foreach (var view in Visible(activity?.ContentView))
+            var views = Visible(activity?.ContentView).ToList();
+            foreach (var view in views)
             {
-                var line = Describe(view);
+                var line = Describe(view, views.IndexOf(view));
                 if (line != null)
                     text.AppendLine("  " + line);
                 if (view is MvxListView list)
@@ -134,7 +160,7 @@ namespace RalsaLix.AndroidHost
                         text.AppendLine("    [" + i + "] " + string.Join(" | ", Visible(list.Children[i]).OfType<TextView>().Select(t => t.Text).Where(t => t != "")));
             }
             var menu = activity?.OptionsMenu;
-            if (menu != null && menu.Size() > 0)
+            if (menu != null && Enumerable.Range(0, menu.Size()).Any(i => menu.GetItem(i).IsVisible))
                 text.AppendLine("  menu: " + string.Join(", ", Enumerable.Range(0, menu.Size()).Select(menu.GetItem).Where(i => i.IsVisible).Select(i => ResourceMap.Name(i.ItemId) + " \"" + i.Title + "\"")));
             foreach (var dialog in AndroidHost.Dialogs)
                 text.AppendLine("dialog: " + dialog.Title + " - " + dialog.Message + " [" + string.Join(" | ", dialog.Buttons.Select(b => b.Key)) + "]");
@@ -155,14 +181,15 @@ namespace RalsaLix.AndroidHost
             return text.ToString();
         }
 
-        private static string Describe(View view)
+        private static string Describe(View view, int index)
         {
             var name = Name(view);
             var detail = "";
             switch (view)
             {
                 case MvxSpinner spinner:
-                    detail = " \"" + spinner.SelectedItem + "\" of [" + string.Join(" | ", spinner.ItemTexts) + "]";
+                    var texts = spinner.ItemTexts;
+                    detail = " \"" + (spinner.SelectedItemPosition >= 0 ? texts[spinner.SelectedItemPosition] : "") + "\" of [" + string.Join(" | ", texts) + "]";
                     break;
                 case Spinner spinner:
                     detail = " \"" + (spinner.SelectedItemPosition >= 0 ? spinner.GetItemAtPosition(spinner.SelectedItemPosition) : "") + "\" of [" + string.Join(" | ", spinner.Adapter?.Items ?? new List<object>()) + "]";
@@ -179,8 +206,15 @@ namespace RalsaLix.AndroidHost
                         return null;
                     detail = " \"" + textView.Text + "\"" + (textView.Hint != null && textView.Text == "" ? " (" + textView.Hint + ")" : "");
                     break;
+                case MvxListView list:
+                    detail = " " + list.Children.Count + " row(s)";
+                    break;
+                case ImageButton _:
+                    break;
                 case ImageView image:
-                    detail = image.Drawable != null ? " picture " + image.Drawable.Bitmap.Width + "x" + image.Drawable.Bitmap.Height : "";
+                    if (image.Drawable == null)
+                        return null;
+                    detail = " picture " + image.Drawable.Bitmap.Width + "x" + image.Drawable.Bitmap.Height;
                     break;
                 case ViewPager pager:
                     detail = " page " + pager.CurrentItem + " of [" + string.Join(" | ", pager.Titles) + "]";
@@ -195,7 +229,7 @@ namespace RalsaLix.AndroidHost
                         return null;
                     break;
             }
-            return (name ?? "-") + " " + view.GetType().Name + detail;
+            return (name ?? "#" + index) + " " + view.GetType().Name + detail;
         }
     }
 }

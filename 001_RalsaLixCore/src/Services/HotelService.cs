@@ -8,6 +8,7 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Community.Plugins.Sqlite;
 using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.ViewModels;
 using RalsaLix.Core.Helpers;
 using RalsaLix.Core.Models;
 using RalsaLix.Core.Services.Messages;
@@ -72,6 +73,19 @@ namespace RalsaLix.Core.Services
 			return connection;
 		}
 
+		/// <summary>
+		/// Changes are announced on the main thread, so a screen that is starting has subscribed
+		/// by the time they arrive.
+		/// </summary>
+		private void Announce(MvxMessage message)
+		{
+			IMvxMainThreadDispatcher dispatcher;
+			if (Mvx.TryResolve(out dispatcher))
+				dispatcher.RequestMainThreadAction(() => _messenger.Publish(message));
+			else
+				_messenger.Publish(message);
+		}
+
 		private T Query<T>(Func<ISQLiteConnection, T> query)
 		{
 			using (var connection = _dataStore.OpenConnection())
@@ -119,7 +133,7 @@ namespace RalsaLix.Core.Services
 		public void UpdateRoom(HotelRoom room)
 		{
 			Query(c => c.InsertOrReplace(room));
-			_messenger.Publish(new RoomsChangedMessage(this));
+			Announce(new RoomsChangedMessage(this));
 		}
 
 		/// <summary>
@@ -140,7 +154,7 @@ namespace RalsaLix.Core.Services
 				roomChange.Json = json.ToString(Formatting.None);
 				return c.InsertOrReplace(roomChange);
 			});
-			_messenger.Publish(new RoomsChangedMessage(this));
+			Announce(new RoomsChangedMessage(this));
 		}
 
 		public void AddRoom(HotelRoom room)
@@ -155,7 +169,7 @@ namespace RalsaLix.Core.Services
 					NewJson = ToServerJson(room).ToString(Formatting.None)
 				});
 			});
-			_messenger.Publish(new RoomsChangedMessage(this));
+			Announce(new RoomsChangedMessage(this));
 		}
 
 		private static JObject ToServerJson(object item)
@@ -241,7 +255,7 @@ namespace RalsaLix.Core.Services
 			note.Id = note.Id ?? Guid.NewGuid().ToString("D");
 			note.IsSynced = false;
 			Query(c => c.InsertOrReplace(note));
-			_messenger.Publish(new NotesChangedMessage(this));
+			Announce(new NotesChangedMessage(this));
 		}
 
 		/// <summary>
@@ -254,7 +268,7 @@ namespace RalsaLix.Core.Services
 			note.IsDeleted = true;
 			note.IsSynced = false;
 			Query(c => c.InsertOrReplace(note));
-			_messenger.Publish(new NotesChangedMessage(this));
+			Announce(new NotesChangedMessage(this));
 		}
 
 		public IList<Message> MessagesList(string hotelId)
@@ -270,7 +284,7 @@ namespace RalsaLix.Core.Services
 			message.Id = message.Id ?? Guid.NewGuid().ToString("D");
 			message.IsSynced = false;
 			Query(c => c.InsertOrReplace(message));
-			_messenger.Publish(new MessagesChangedMessage(this));
+			Announce(new MessagesChangedMessage(this));
 			Sync(message.HotelId, SyncModes.Quick);
 		}
 
@@ -282,7 +296,7 @@ namespace RalsaLix.Core.Services
 			var message = JsonConvert.DeserializeObject<Message>(json);
 			message.IsSynced = true;
 			Query(c => c.InsertOrReplace(message));
-			_messenger.Publish(new MessagesChangedMessage(this));
+			Announce(new MessagesChangedMessage(this));
 			return message;
 		}
 
@@ -363,7 +377,7 @@ namespace RalsaLix.Core.Services
 			if (Interlocked.Exchange(ref _isSyncing, 1) == 1)
 				return;
 			Mvx.Trace("Sync: " + hotelId + " " + mode);
-			_messenger.Publish(new SyncStartedMesssage(this));
+			Announce(new SyncStartedMesssage(this));
 			try
 			{
 				await SendQueued().ConfigureAwait(false);
@@ -384,7 +398,7 @@ namespace RalsaLix.Core.Services
 			{
 				_isSyncing = 0;
 				Mvx.Trace("Sync: done");
-				_messenger.Publish(new SyncCompletedMesssage(this));
+				Announce(new SyncCompletedMesssage(this));
 			}
 		}
 
@@ -473,7 +487,7 @@ namespace RalsaLix.Core.Services
 				hotels.ForEach(x => c.Insert(x));
 				return hotels.Count;
 			});
-			_messenger.Publish(new HotelsChangedMessage(this));
+			Announce(new HotelsChangedMessage(this));
 
 			var hotel = Get(hotelId);
 			if (hotel == null)
@@ -496,21 +510,21 @@ namespace RalsaLix.Core.Services
 					c.InsertOrReplace(room);
 				return rooms.Count;
 			});
-			_messenger.Publish(new RoomsChangedMessage(this));
+			Announce(new RoomsChangedMessage(this));
 
 			var techs = await _restService.GetAsync<List<HotelTech>>("/Api/Techs" + query).ConfigureAwait(false);
 			SaveFetched(techs, x => x.IsSynced = true, (c, x) => c.Find<HotelTech>(x.Id), x => x.IsSynced);
 
 			var notes = await _restService.GetAsync<List<Note>>("/Api/Notes" + query).ConfigureAwait(false);
 			SaveFetched(notes, x => x.IsSynced = true, (c, x) => c.Find<Note>(x.Id), x => x.IsSynced);
-			_messenger.Publish(new NotesChangedMessage(this));
+			Announce(new NotesChangedMessage(this));
 
 			string etag;
 			_messageEtags.TryGetValue(hotelId, out etag);
 			var response = await _restService.GetAsync<GetMessagesResponse>("/Api/Messages" + query + "&etag=" + Uri.EscapeDataString(etag ?? "")).ConfigureAwait(false);
 			SaveFetched(response.Updates, x => x.IsSynced = true, (c, x) => c.Find<Message>(x.Id), x => x.IsSynced);
 			_messageEtags[hotelId] = response.Etag;
-			_messenger.Publish(new MessagesChangedMessage(this));
+			Announce(new MessagesChangedMessage(this));
 		}
 
 		/// <summary>

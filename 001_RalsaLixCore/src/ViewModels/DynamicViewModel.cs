@@ -212,7 +212,7 @@ namespace RalsaLix.Core.ViewModels
                     {
                         // Only the part after the first '?' is parsed as a query string, so both a
                         // full URL and a bare query work.
-                        case "EnseoQrCode":
+                        case "PellatraQrCode":
                             try
                             {
                                 var url = result.Code ?? "";

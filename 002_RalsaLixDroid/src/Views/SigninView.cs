@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Provider;
 using Android.Views;
-using ZXing.Mobile;
 using Cirrious.CrossCore;
 using RalsaLix.Core.ViewModels;
 

@@ -15,6 +15,7 @@ namespace Android.App
     {
         private static readonly Queue<Action> Pending = new Queue<Action>();
         private static int _delayed;
+        private static int _busy;
         private static Thread _mainThread;
 
         public static string DataFolder { get; private set; }
@@ -35,6 +36,8 @@ namespace Android.App
         public static void Start(Type applicationType, string dataFolder)
         {
             _mainThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new LooperContext());
+            Crashed = false;
             DataFolder = dataFolder;
             System.IO.Directory.CreateDirectory(dataFolder);
             AppAssembly = applicationType.Assembly;
@@ -69,6 +72,11 @@ namespace Android.App
             });
         }
 
+        /// <summary>Marks background work (a request under way) that the main loop waits for when it settles.</summary>
+        public static void BeginWork() => Interlocked.Increment(ref _busy);
+
+        public static void EndWork() => Interlocked.Decrement(ref _busy);
+
         public static void RunOnMainThread(Action action)
         {
             if (IsMainThread)
@@ -78,8 +86,8 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Runs the main loop until nothing has been posted for a short while (background work
-        /// such as a sync posts back to it), or until maxMillis have passed.
+        /// Runs the main loop until nothing has been posted, delayed or under way for a short while
+        /// (background work such as a sync posts back to it), or until maxMillis have passed.
         /// </summary>
         public static void Settle(int quietMillis = 300, int maxMillis = 10000)
         {
@@ -99,15 +107,48 @@ namespace Android.App
                     }
                     catch (Exception ex)
                     {
-                        Android.Runtime.AndroidEnvironment.RaiseThrowable(ex);
+                        Crash(ex);
                     }
                     quietSince = DateTime.UtcNow;
                     continue;
                 }
-                if (_delayed == 0 && (DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMillis)
+                if (_delayed > 0 || _busy > 0)
+                    quietSince = DateTime.UtcNow;
+                else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMillis)
                     return;
                 Thread.Sleep(10);
             }
+        }
+
+        public static bool Crashed { get; private set; }
+
+        /// <summary>
+        /// An exception that reaches the main loop goes to the app's handlers; unless one handles
+        /// it the app stops: its screens go and the host shows that it stopped. Work under way in
+        /// the background goes on.
+        /// </summary>
+        private static void Crash(Exception exception)
+        {
+            Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main\n" + exception);
+            if (Crashed)
+                return;
+            var args = new Android.Runtime.RaiseThrowableEventArgs(exception);
+            Android.Runtime.AndroidEnvironment.RaiseThrowable(args);
+            if (args.Handled)
+                return;
+            Crashed = true;
+            Activities.Clear();
+            Dialogs.Clear();
+            var stopped = new AlertDialog.Builder(Application).SetMessage("Unfortunately, the app has stopped.").SetPositiveButton("OK", (s, e) => { }).Create();
+            Dialogs.Add(stopped);
+        }
+
+        /// <summary>The main thread's context: awaits and async void methods continue on the main loop.</summary>
+        private class LooperContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state) => AndroidHost.Post(() => callback(state));
+
+            public override void Send(SendOrPostCallback callback, object state) => RunOnMainThread(() => callback(state));
         }
 
         /// <summary>Asks the host for a text (a scanned code, a picture's path); the host's answer completes it.</summary>

@@ -248,6 +248,8 @@ namespace Android.Content.Res
         public int GetDimensionPixelSize(int id) => (int)float.Parse(new string(Value(id).TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), System.Globalization.CultureInfo.InvariantCulture);
 
         public string GetString(int id) => Value(id);
+
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
     }
 }
 

@@ -38,8 +38,7 @@ namespace Android.Runtime
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
         /// <summary>What the runtime does with an exception that reaches the main loop.</summary>
-        public static void RaiseThrowable(System.Exception exception)
-            => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(exception));
+        public static void RaiseThrowable(RaiseThrowableEventArgs args) => UnhandledExceptionRaiser?.Invoke(null, args);
     }
 }
 
@@ -50,6 +49,12 @@ namespace Android.Util
         Px,
         Dip,
         Sp
+    }
+
+    /// <summary>A 1080x1920 screen at 480 dpi.</summary>
+    public class DisplayMetrics
+    {
+        public float Density => 3f;
     }
 
     /// <summary>The log: every line goes to a buffer in logcat's brief format.</summary>

@@ -191,7 +191,7 @@ namespace Cirrious.MvvmCross.Droid.Views
 namespace MvvmCross.Droid.Support
 {
     /// <summary>An AppCompat activity bound to the view model that its intent asked for (or a new one of its type).</summary>
-    public class MvxActionBarActivity : Android.Support.V7.App.AppCompatActivity, IMvxBindingContextOwner
+    public class MvxActionBarActivity : Android.Support.V7.App.ActionBarActivity, IMvxBindingContextOwner
     {
         public IMvxBindingContext BindingContext { get; set; }
 

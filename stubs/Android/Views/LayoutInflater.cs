@@ -88,8 +88,9 @@ namespace Android.Views
         /// <summary>A layout or menu resource's XML.</summary>
         public static XDocument Xml(int id)
         {
-            var folder = _ids.ContainsKey("Menu/" + Name(id)) && _ids["Menu/" + Name(id)] == id ? "menu" : "layout";
-            return XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", folder, Name(id) + ".xml"));
+            var name = Name(id);
+            var folder = _ids.TryGetValue("Menu/" + name, out var menuId) && menuId == id ? "menu" : "layout";
+            return XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", folder, name + ".xml"));
         }
 
         /// <summary>A "@string/name" reference's text from the values files; other text as it is.</summary>

@@ -1,0 +1,4 @@
+namespace RalsaLix.Droid.Helpers
+{
+    public delegate void ActionBarDrawerChangedEventHandler(object sender, ActionBarDrawerEventArgs e);
+}

@@ -1,0 +1,33 @@
+using Android.App;
+using Android.OS;
+using RalsaLix.Core.ViewModels;
+
+namespace RalsaLix.Droid.Views
+{
+    [Activity(Label = "Hotels")]
+    public class HomeView : BaseNavView<HomeViewModel>
+    {
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(Resource.Layout.HomeView);
+        }
+
+        protected override NavDrawerItem GetSelfNavDrawerItem()
+        {
+            return NavDrawerItem.HotelList;
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            ViewModel.SubscribeEvents();
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            ViewModel.UnsubscribeEvents();
+        }
+    }
+}
