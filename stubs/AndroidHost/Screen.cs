@@ -135,7 +135,7 @@ namespace RalsaLix.Host
                         return "unknown command: " + command + "\n";
                 }
             }
-            catch (Exception ex) when (ex is ArgumentException || ex is InvalidCastException || ex is InvalidOperationException || ex is FormatException)
+            catch (Exception ex) when (ex is ArgumentException || ex is InvalidCastException || ex is InvalidOperationException || ex is FormatException || ex is NullReferenceException)
             {
                 AndroidHost.Settle();
                 return "cannot " + line.Trim() + ": " + ex.Message + "\n" + Render();

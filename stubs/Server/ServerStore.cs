@@ -44,7 +44,8 @@ namespace RalsaLix.Server
                 var user = Find(List("users"), "userName", userName);
                 if (user == null || (string)user["password"] != password)
                     return null;
-                user["authKey"] ??= Guid.NewGuid().ToString("N");
+                // The same key every time, so a restart of the server signs no one out.
+                user["authKey"] ??= Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(userName + ":" + password)), 0, 16);
                 return user;
             }
         }

@@ -55,6 +55,8 @@ namespace RalsaLix.Core.Services
 		private ISQLiteConnection InitConnection(bool initSchema)
 		{
 			var fileName = _fileStore.PathCombine(AppSettings.Instance.Host, "hotel.db");
+			// Another server chosen in the settings has a database of its own, made on its first use.
+			initSchema = initSchema || !_fileStore.Exists(fileName);
 			if (initSchema)
 				_fileStore.EnsureFolderExists(AppSettings.Instance.Host);
 

@@ -43,9 +43,12 @@ namespace RalsaLix.Droid.Views
             ViewModel.SubscribeEvents();
         }
 
-        protected override void OnPause()
+        /// <summary>
+        /// Subscribed until the screen goes, so changes made on a screen above it still arrive.
+        /// </summary>
+        protected override void OnDestroy()
         {
-            base.OnPause();
+            base.OnDestroy();
             ViewModel.UnsubscribeEvents();
         }
     }
