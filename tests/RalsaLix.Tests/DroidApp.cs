@@ -35,7 +35,14 @@ namespace RalsaLix.Tests
         /// <summary>Runs the host's commands; the screen after the last.</summary>
         public string Run(params string[] commands) => commands.Select(Screen.Execute).ToList().Last();
 
-        public T View<T>(string id) where T : View => (T)Screen.Find(id);
+        /// <summary>Runs the main loop until the task, started off it, has ended.</summary>
+        public T Await<T>(System.Func<System.Threading.Tasks.Task<T>> start)
+        {
+            var task = System.Threading.Tasks.Task.Run(start);
+            while (!task.IsCompleted)
+                AndroidHost.Settle(20, 100);
+            return task.Result;
+        }
 
         public void Dispose() => SynchronizationContext.SetSynchronizationContext(null);
     }

@@ -391,16 +391,19 @@ namespace RalsaLix.Core.Services
 
             IsScanning = true;
 
+            // The channels come before the scan's connection opens: GetChannels opens its own, and
+            // the store hands out one connection at a time.
+            var channels = await Connect(address).ConfigureAwait(false)
+                ? await GetChannels(address, channelPlanId, useExisting: true).ConfigureAwait(false)
+                : null;
+
             using (var connection = _dataStore.OpenConnection())
             {
                 try
                 {
                     // A failed connect returns inside the try, so finally still clears IsScanning.
-                    var result = await Connect(address).ConfigureAwait(false);
-                    if (!result)
+                    if (channels == null)
                         return;
-
-                    var channels = await GetChannels(address, channelPlanId, useExisting: true).ConfigureAwait(false);
 
                     var scan = new ChannelScan
                         {
@@ -464,12 +467,13 @@ namespace RalsaLix.Core.Services
                             {
                                 // The row is re-read before appending, so Readings grows on the
                                 // stored value rather than on the copy built at the start.
-                                scan = GetCurrentScan();
+                                scan = connection.Find<ChannelScan>(CurrentScanId);
 
-                                // Each reading appends the meter's raw text, then the plan id,
-                                // ";", the loop index and a newline; IsSynced is cleared so the
-                                // row is picked up for syncing again.
-                                scan.Readings += data.RawData + channelPlanId + ";" + index + "\n";
+                                // Each reading appends the meter's raw text, then "|", the plan
+                                // id, ";", the loop index (MeterData's optional last section) and
+                                // a newline; IsSynced is cleared so the row is picked up for
+                                // syncing again.
+                                scan.Readings += data.RawData + "|" + channelPlanId + ";" + index + "\n";
                                 scan.IsSynced = false;
                                 connection.Update(scan);
 
