@@ -48,7 +48,7 @@ namespace RalsaLix.Host
         }
 
         /// <summary>The views a user sees: a closed drawer hides its drawer, a pager shows its current page.</summary>
-        public static IEnumerable<View> Visible(View view)
+        public static IEnumerable<View> Visible(View view, bool rows = false)
         {
             if (view == null || view.Visibility != ViewStates.Visible)
                 yield break;
@@ -58,21 +58,22 @@ namespace RalsaLix.Host
                 children = children.Take(1);
             if (view is ViewPager pager)
                 children = pager.Pages.Skip(pager.CurrentItem).Take(1);
-            if (view is MvxListView)
+            if (view is MvxListView && !rows)
                 children = new View[0];
             foreach (var child in children.ToList())
-                foreach (var visible in Visible(child))
+                foreach (var visible in Visible(child, rows))
                     yield return visible;
         }
 
         private static string Name(View view) => view.Id == 0 ? null : ResourceMap.Name(view.Id) ?? view.Id.ToString();
 
-        /// <summary>The visible view with that id name, or "#N" (the Nth visible view, as printed), else the one showing that text.</summary>
+        /// <summary>The visible view with that id name (in list rows too, the first row first), or "#N" (the Nth visible view, as printed), else the one showing that text.</summary>
         public static View Find(string id)
         {
             var views = Visible(AndroidHost.CurrentActivity?.ContentView).ToList();
             if (id.StartsWith("#") && int.TryParse(id.Substring(1), out var index) && index < views.Count)
                 return views[index];
+            views = Visible(AndroidHost.CurrentActivity?.ContentView, rows: true).ToList();
             return views.FirstOrDefault(v => Name(v) == id) ?? views.FirstOrDefault(v => (v as TextView)?.Text == id)
                 ?? throw new ArgumentException("No view " + id + " on this screen");
         }

@@ -38,6 +38,7 @@ namespace Android.App
             _mainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new LooperContext());
             Crashed = false;
+            Android.Runtime.AndroidEnvironment.Reset();
             DataFolder = dataFolder;
             System.IO.Directory.CreateDirectory(dataFolder);
             AppAssembly = applicationType.Assembly;

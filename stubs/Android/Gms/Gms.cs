@@ -59,18 +59,31 @@ namespace Gcm.Client
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            AndroidHost.BeginWork();
             Task.Run(() =>
             {
-                if (intent.Action == Constants.INTENT_FROM_GCM_MESSAGE)
-                    OnMessage(ApplicationContext, intent);
-                else if (intent.Extras.GetString("error") != null)
-                    OnError(ApplicationContext, intent.Extras.GetString("error"));
-                else if (intent.Extras.GetString("unregistered") != null)
-                    OnUnRegistered(ApplicationContext, intent.Extras.GetString("unregistered"));
-                else if (intent.Action == Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK)
-                    OnRegistered(ApplicationContext, intent.Extras.GetString("registration_id"));
+                try
+                {
+                    Handle(intent);
+                }
+                finally
+                {
+                    AndroidHost.EndWork();
+                }
             });
             return StartCommandResult.NotSticky;
+        }
+
+        private void Handle(Intent intent)
+        {
+            if (intent.Action == Constants.INTENT_FROM_GCM_MESSAGE)
+                OnMessage(ApplicationContext, intent);
+            else if (intent.Extras.GetString("error") != null)
+                OnError(ApplicationContext, intent.Extras.GetString("error"));
+            else if (intent.Extras.GetString("unregistered") != null)
+                OnUnRegistered(ApplicationContext, intent.Extras.GetString("unregistered"));
+            else if (intent.Action == Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK)
+                OnRegistered(ApplicationContext, intent.Extras.GetString("registration_id"));
         }
 
         protected abstract void OnMessage(Context context, Intent intent);

@@ -37,6 +37,9 @@ namespace Android.Runtime
     {
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
+        /// <summary>A new process starts with no handlers.</summary>
+        internal static void Reset() => UnhandledExceptionRaiser = null;
+
         /// <summary>What the runtime does with an exception that reaches the main loop.</summary>
         public static void RaiseThrowable(RaiseThrowableEventArgs args) => UnhandledExceptionRaiser?.Invoke(null, args);
     }

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Android.App;
+using Cirrious.CrossCore;
+using RalsaLix.Core.Services;
+using RalsaLix.Droid.Views;
+using RalsaLix.Host;
+using Xunit;
+
+namespace RalsaLix.Tests
+{
+    /// <summary>
+    /// Push delivery, push registration and crash upload through the real Droid classes on the stand-in.
+    /// </summary>
+    public class BackgroundJobsTests
+    {
+        private const string Push = "push {\"id\":\"push-1\",\"hotelId\":\"hotels/1\",\"senderEmail\":\"dana@techs.example\",\"senderName\":\"Dana Ortiz\",\"sentDateTime\":\"2026-12-14T11:00:00Z\",\"text\":\"Lobby is done\"}";
+
+        [Fact]
+        public void APushWhileMessagesIsShownLandsInItsListAndGoesNoFurther()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            app.Run("tap hotelList 0", "menu home", "tap Messages");
+
+            var screen = app.Run(Push);
+
+            Assert.Contains("Dana Ortiz | Lobby is done", screen);
+            Assert.DoesNotContain("notification", screen);
+            Assert.Empty(AndroidHost.Services);
+        }
+
+        [Fact]
+        public void APushWithNoMessagesScreenEndsAsANotificationThatOpensMessages()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            AndroidHost.Settle();
+
+            var screen = app.Run("tap hotelList 0", Push);
+
+            Assert.Contains("notification 1: Dana Ortiz - Lobby is done -> MessagesView", screen);
+            Assert.Contains(Mvx.Resolve<IHotelService>().MessagesList("hotels/1"), x => x.Id == "push-1");
+            AndroidHost.Notifications[1].ContentIntent.Send();
+            AndroidHost.Settle();
+            Assert.Contains("Dana Ortiz | Lobby is done", Screen.Render());
+        }
+
+        [Fact]
+        public void RegistrationPostsOnceAndNotAgainOnTheNextStart()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            CoreApp.WaitUntil(() => server.Store.List("registrations").Count == 1);
+            var registration = (JsonObject)server.Store.List("registrations")[0];
+            Assert.Equal("terry@techs.example", (string)registration["userName"]);
+            Assert.StartsWith("com.solvonia.selvarix.hotel-02-", (string)registration["installationId"]);
+            Assert.StartsWith("gcm-", (string)registration["registrationId"]);
+
+            Screen.Start(app.Folder);
+            Assert.Contains("== Hotels (HomeView)", Screen.Render());
+            System.Threading.Thread.Sleep(500);
+            Assert.Same(registration, server.Store.List("registrations").Single());
+        }
+
+        [Fact]
+        public void AnUnhandledExceptionReachesTheServersErrorStore()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+
+            AndroidHost.Post(() => throw new InvalidOperationException("Meter cable unplugged"));
+            AndroidHost.Settle();
+
+            Assert.Contains("the app has stopped", Screen.Render());
+            CoreApp.WaitUntil(() => server.Store.List("errors").Count == 1);
+            Assert.Contains("Meter cable unplugged", (string)server.Store.List("errors")[0]["error"]);
+            Assert.Equal("terry@techs.example", (string)server.Store.List("errors")[0]["userName"]);
+        }
+    }
+}
