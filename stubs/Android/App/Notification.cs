@@ -20,12 +20,13 @@ namespace Android.App
         public View View { get; set; }
         /// <summary>Button texts with what pressing each does.</summary>
         public List<KeyValuePair<string, Action>> Buttons { get; } = new List<KeyValuePair<string, Action>>();
+        public string PositiveButton { get; set; }
 
         public void Show() => AndroidHost.RunOnMainThread(() => AndroidHost.Dialogs.Add(this));
 
         public void Dismiss() => AndroidHost.Dialogs.Remove(this);
 
-        /// <summary>Presses the button with that text; "HH:MM" sets the dialog's time picker and presses its first button.</summary>
+        /// <summary>Presses the button with that text; "HH:MM" sets the dialog's time picker and presses its positive button.</summary>
         public bool Answer(string text)
         {
             var picker = View?.Descendants().OfType<TimePicker>().FirstOrDefault();
@@ -33,7 +34,7 @@ namespace Android.App
             {
                 picker.CurrentHour = (Java.Lang.Integer)time.Hours;
                 picker.CurrentMinute = (Java.Lang.Integer)time.Minutes;
-                text = Buttons.First().Key;
+                text = PositiveButton;
             }
             var button = Buttons.FirstOrDefault(b => string.Equals(b.Key, text, StringComparison.OrdinalIgnoreCase));
             if (button.Key == null)
@@ -77,7 +78,12 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler);
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                _dialog.PositiveButton = text;
+                return Button(text, handler);
+            }
+
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler);
 
