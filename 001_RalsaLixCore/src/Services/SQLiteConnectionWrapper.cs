@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Threading;
 using Cirrious.MvvmCross.Community.Plugins.Sqlite;
 using SQLite;
@@ -28,7 +27,6 @@ namespace RalsaLix.Core.Services
 		public int Delete(object objectToDelete) => _connection.Delete(objectToDelete);
 		public T Find<T>(object pk) where T : new() => _connection.Find<T>(pk);
 		public TableQuery<T> Table<T>() where T : new() => _connection.Table<T>();
-		public List<T> Query<T>(string query, params object[] args) where T : new() => _connection.Query<T>(query, args);
 		public int Execute(string query, params object[] args) => _connection.Execute(query, args);
 
 		public void Dispose()

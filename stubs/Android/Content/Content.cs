@@ -283,7 +283,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        JellyBean = 16,
         Lollipop = 21,
         LollipopMr1 = 22
     }
@@ -311,9 +310,9 @@ namespace Android.OS
 
         public class WakeLock : Java.Lang.Object
         {
-            public bool IsHeld { get; private set; }
-
-            public void Acquire() => IsHeld = true;
+            public void Acquire()
+            {
+            }
         }
     }
 }

@@ -280,9 +280,9 @@ namespace Android.Support.V7.App
 {
     public class ActionBar : Java.Lang.Object
     {
-        public bool DisplayHomeAsUp { get; private set; }
-
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUp = showHomeAsUp;
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
+        {
+        }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity

@@ -113,8 +113,6 @@ namespace Android.Views
 
         public Context Context { get; private set; }
 
-        public static LayoutInflater From(Context context) => new LayoutInflater(context);
-
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)

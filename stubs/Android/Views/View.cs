@@ -35,7 +35,6 @@ namespace Android.Views
 
     public enum Keycode
     {
-        Back = 4,
         Enter = 66
     }
 

@@ -13,7 +13,6 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        ClassText = 1,
         ClassNumber = 2,
         NumberFlagSigned = 4096,
         NumberFlagDecimal = 8192
@@ -161,13 +160,6 @@ namespace Android.Widget
 
         public string TextOn { get; set; }
         public string TextOff { get; set; }
-    }
-
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context)
-        {
-        }
     }
 
     public class ImageView : View

@@ -21,12 +21,6 @@ namespace Cirrious.CrossCore
 
         public static void RegisterSingleton<T>(T instance) where T : class => IoC.Register(typeof(T), () => instance);
         public static void RegisterSingleton<T>(Func<T> factory) where T : class => IoC.RegisterLazy(typeof(T), () => factory());
-        public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => IoC.Register(typeof(TInterface), () => IoC.IocConstruct(typeof(TType)));
-        public static void RegisterType<T>(Func<T> factory) where T : class => IoC.Register(typeof(T), () => factory());
-        public static void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => IoC.RegisterLazy(typeof(TInterface), () => IoC.IocConstruct(typeof(TType)));
-        public static T IocConstruct<T>() where T : class => (T)IoC.IocConstruct(typeof(T));
 
         public static void Trace(string format, params object[] args) => Write(MvxTraceLevel.Diagnostic, format, args);
         public static void Warning(string format, params object[] args) => Write(MvxTraceLevel.Warning, format, args);

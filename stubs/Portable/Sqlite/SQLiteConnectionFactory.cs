@@ -1,6 +1,5 @@
 // Stand-in for MvvmCross's Community SQLite plugin (Cirrious.MvvmCross.Community.Plugins.Sqlite):
 // its connection interface, handed on to sqlite-net-pcl's SQLiteConnection.
-using System.Collections.Generic;
 using SQLite;
 
 namespace Cirrious.MvvmCross.Community.Plugins.Sqlite
@@ -14,7 +13,6 @@ namespace Cirrious.MvvmCross.Community.Plugins.Sqlite
         int Delete(object objectToDelete);
         T Find<T>(object pk) where T : new();
         TableQuery<T> Table<T>() where T : new();
-        List<T> Query<T>(string query, params object[] args) where T : new();
         int Execute(string query, params object[] args);
     }
 

@@ -119,7 +119,6 @@ namespace Cirrious.MvvmCross.ViewModels
         {
         }
 
-        public void SaveState(IMvxBundle bundle) => SaveStateToBundle(bundle);
         public void ReloadState(IMvxBundle state) => ReloadFromBundle(state);
 
         protected virtual void SaveStateToBundle(IMvxBundle bundle)
