@@ -145,8 +145,6 @@ namespace RalsaLix.Tests
         public TimeSpan PickedTime { get; set; }
         public void ShowTimePicker(string title, TimeSpan currentTime, Action<TimeSpan> successAction) => successAction(PickedTime);
 
-        public string FullVersion => "Version: test";
-
         public Action<MvxTraceLevel, string, string> TraceAction { get; set; }
         public void Trace(MvxTraceLevel level, string tag, string message) => TraceAction?.Invoke(level, tag, message);
 

@@ -18,23 +18,11 @@ namespace RalsaLix.Core.Common
 		}
 
 		/// <summary>
-		/// Sets a dotted path, adding the objects on the way; false when a part of the path is not
-		/// an object.
+		/// Sets the property, adding it when missing.
 		/// </summary>
-		public static bool TrySetValue(this JObject jObject, string path, object value)
+		public static bool TrySetValue(this JObject jObject, string key, object value)
 		{
-			var parts = path.Split('.');
-			var current = jObject;
-			foreach (var part in parts.Take(parts.Length - 1))
-			{
-				var next = current[part];
-				if (next == null || next.Type == JTokenType.Null)
-					current[part] = next = new JObject();
-				current = next as JObject;
-				if (current == null)
-					return false;
-			}
-			current[parts.Last()] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+			jObject[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
 			return true;
 		}
 

@@ -2,6 +2,5 @@ namespace RalsaLix.Core.Plugins
 {
 	public interface IVersionPlugin
 	{
-		string FullVersion { get; }
 	}
 }

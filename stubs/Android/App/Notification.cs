@@ -123,13 +123,7 @@ namespace Android.App
 
         public class BigTextStyle : Java.Lang.Object
         {
-            public string Text { get; private set; }
-
-            public BigTextStyle BigText(string text)
-            {
-                Text = text;
-                return this;
-            }
+            public BigTextStyle BigText(string text) => this;
         }
 
         public class Builder : Java.Lang.Object

@@ -268,12 +268,6 @@ namespace Android.OS
     /// <summary>Posts to the main loop.</summary>
     public class Handler : Java.Lang.Object
     {
-        public bool Post(Action action)
-        {
-            AndroidHost.Post(action);
-            return true;
-        }
-
         public bool PostDelayed(Action action, long delayMillis)
         {
             AndroidHost.PostDelayed(action, delayMillis);

@@ -10,28 +10,26 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        public Color(int r, int g, int b, int a = 255)
+        public Color(int r, int g, int b)
         {
             R = (byte)r;
             G = (byte)g;
             B = (byte)b;
-            A = (byte)a;
         }
 
         public byte R { get; }
         public byte G { get; }
         public byte B { get; }
-        public byte A { get; }
 
         public static Color White => new Color(255, 255, 255);
         public static Color Black => new Color(0, 0, 0);
         public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
 
-        /// <summary>"#RRGGBB" or "#AARRGGBB".</summary>
+        /// <summary>"#RRGGBB".</summary>
         public static Color ParseColor(string text)
         {
             var value = uint.Parse(text.TrimStart('#'), NumberStyles.HexNumber);
-            return new Color((int)(value >> 16) & 255, (int)(value >> 8) & 255, (int)value & 255, text.Length == 9 ? (int)(value >> 24) : 255);
+            return new Color((int)(value >> 16) & 255, (int)(value >> 8) & 255, (int)value & 255);
         }
     }
 

@@ -28,7 +28,7 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable(string message = null, System.Exception inner = null) : base(message, inner)
+        public Throwable(string message = null) : base(message)
         {
         }
     }
@@ -124,10 +124,6 @@ namespace Java.Util
         }
 
         public static UUID FromString(string text) => new UUID(Guid.Parse(text));
-
-        public override bool Equals(object obj) => obj is UUID other && other._value == _value;
-        public override int GetHashCode() => _value.GetHashCode();
-        public override string ToString() => _value.ToString();
     }
 }
 
@@ -135,9 +131,6 @@ namespace Java.Util.Concurrent.Atomic
 {
     public class AtomicInteger
     {
-        private int _value;
-
-        public int IncrementAndGet() => System.Threading.Interlocked.Increment(ref _value);
     }
 }
 

@@ -141,15 +141,13 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
                 PropertyChangedEventHandler handler = (s, e) =>
                 {
                     if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == StepName(steps[index]))
-                        AndroidHostRun(() => SetDataContext(_dataContext));
+                        Android.App.AndroidHost.RunOnMainThread(() => SetDataContext(_dataContext));
                 };
                 notifying.PropertyChanged += handler;
                 _unsubscribe.Add(() => notifying.PropertyChanged -= handler);
             }
             Subscribe(Step(source, steps[index]), index + 1);
         }
-
-        private static void AndroidHostRun(Action action) => Android.App.AndroidHost.RunOnMainThread(action);
 
         private static object Step(object source, string step)
         {

@@ -258,7 +258,6 @@ namespace Android.Widget
         }
 
         public IList<object> Items { get; private set; }
-        public int Count => Items.Count;
         public object GetItem(int position) => Items[position];
 
         /// <summary>The items to offer for a typed text; all of them unless an adapter filters.</summary>
