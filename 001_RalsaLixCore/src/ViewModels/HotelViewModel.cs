@@ -32,8 +32,8 @@ namespace RalsaLix.Core.ViewModels
 		{
 			// HotelId must be set before RoomList, because the RoomList setter reads it to restore
 			// the saved floor.
-			Hotel = HotelService.Get(AppSettings.Instance.CurrentHotelId);
-			HotelId = Hotel.Id;
+			HotelId = AppSettings.Instance.CurrentHotelId;
+			Hotel = HotelService.Get(HotelId);
 			RoomList = HotelService.RoomList(HotelId);
 		}
 

@@ -1,5 +1,8 @@
 using Android.App;
 using Android.OS;
+using Android.Widget;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
 using RalsaLix.Core.ViewModels;
 
 namespace RalsaLix.Droid.Views
@@ -7,10 +10,16 @@ namespace RalsaLix.Droid.Views
     [Activity(Label = "Rooms")]
     public class HotelView : BaseNavView<HotelViewModel>
     {
+        private MvxSubscriptionToken _tokenCurrentFloor;
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.HotelView);
+            // A spinner keeps its position when its items change, so the floor list is pointed at
+            // the current floor each time the view model names it.
+            _tokenCurrentFloor = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<CurrentFloorChanged>(
+                message => FindViewById<Spinner>(Resource.Id.floors).SetSelection(message.Index));
         }
 
         protected override NavDrawerItem GetSelfNavDrawerItem()
@@ -35,6 +44,7 @@ namespace RalsaLix.Droid.Views
         {
             base.OnDestroy();
             ViewModel.UnsubscribeEvents();
+            Mvx.Resolve<IMvxMessenger>().Unsubscribe<CurrentFloorChanged>(_tokenCurrentFloor);
         }
     }
 }
