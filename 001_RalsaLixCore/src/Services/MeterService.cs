@@ -28,6 +28,7 @@ namespace RalsaLix.Core.Services
         private bool _isScanning;
         private Timer _timer;
         private DataStore _dataStore;
+        private MvxSubscriptionToken _toastToken;
 
         public MeterService(ISQLiteConnectionFactory factory, IMvxMessenger messenger, IMvxFileStore fileStore, IBluetoothMeterService bluetoothMeterService, IToastPlugin toastPlugin)
         {
@@ -39,6 +40,8 @@ namespace RalsaLix.Core.Services
             // The store gets the factory method rather than a connection, so each operation opens
             // its own connection and disposes it.
             _dataStore = new DataStore(InitConnection);
+            // The meter link's own messages (a failed or lost connection) reach the user here.
+            _toastToken = _messenger.SubscribeOnMainThread<BluetoothMeterToastMessage>(message => _toastPlugin.Show(message.Message));
         }
 
         public ISQLiteConnection InitConnection(bool initSchema)
@@ -391,19 +394,17 @@ namespace RalsaLix.Core.Services
 
             IsScanning = true;
 
-            // The channels come before the scan's connection opens: GetChannels opens its own, and
-            // the store hands out one connection at a time.
-            var channels = await Connect(address).ConfigureAwait(false)
-                ? await GetChannels(address, channelPlanId, useExisting: true).ConfigureAwait(false)
-                : null;
-
-            using (var connection = _dataStore.OpenConnection())
+            // Each read and write below opens its own connection, so screens can read the scan
+            // while it runs.
             {
                 try
                 {
                     // A failed connect returns inside the try, so finally still clears IsScanning.
-                    if (channels == null)
+                    var result = await Connect(address).ConfigureAwait(false);
+                    if (!result)
                         return;
+
+                    var channels = await GetChannels(address, channelPlanId, useExisting: true).ConfigureAwait(false);
 
                     var scan = new ChannelScan
                         {
@@ -415,7 +416,7 @@ namespace RalsaLix.Core.Services
                             StartTimeUtc = DateTime.UtcNow
                         };
 
-                    connection.Insert(scan);
+                    AddScan(scan);
 
                     // GetCurrentScan reads this id back, so it has to be set after Insert fills
                     // scan.Id.
@@ -467,7 +468,7 @@ namespace RalsaLix.Core.Services
                             {
                                 // The row is re-read before appending, so Readings grows on the
                                 // stored value rather than on the copy built at the start.
-                                scan = connection.Find<ChannelScan>(CurrentScanId);
+                                scan = GetCurrentScan();
 
                                 // Each reading appends the meter's raw text, then "|", the plan
                                 // id, ";", the loop index (MeterData's optional last section) and
@@ -475,7 +476,10 @@ namespace RalsaLix.Core.Services
                                 // syncing again.
                                 scan.Readings += data.RawData + "|" + channelPlanId + ";" + index + "\n";
                                 scan.IsSynced = false;
-                                connection.Update(scan);
+                                using (var connection = _dataStore.OpenConnection())
+                                {
+                                    connection.Update(scan);
+                                }
 
                                 // counter only counts channels that produced a reading, so it can
                                 // end below channels.Count.
