@@ -54,6 +54,7 @@ namespace RalsaLix.Tests
         public CoreApp(string host, bool signIn = true)
         {
             Folder = Path.Combine(Path.GetTempPath(), "ralsalix-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
             MvxSimpleIoCContainer.Initialize();
             FileStore = new MvxFileStore(Folder);
             Mvx.RegisterSingleton<IMvxFileStore>(FileStore);

@@ -497,10 +497,12 @@ namespace RalsaLix.Core.Services
 			var query = "?hotelId=" + Uri.EscapeDataString(hotelId);
 
 			var templates = await _restService.GetAsync<Dictionary<string, string>>("/Api/Templates?client=" + Uri.EscapeDataString(hotel.Client)).ConfigureAwait(false);
+			_fileStore.EnsureFolderExists("Templates/" + hotel.Client);
 			foreach (var template in templates)
 				_fileStore.WriteFile("Templates/" + hotel.Client + "/" + template.Key, template.Value);
 
 			var lists = await _restService.GetAsync<Dictionary<string, string[]>>("/Api/AutoComplete" + query).ConfigureAwait(false);
+			_fileStore.EnsureFolderExists(hotelId + "/autocomplete");
 			foreach (var list in lists)
 				_fileStore.WriteFile(hotelId + "/autocomplete/" + list.Key + ".json", JsonConvert.SerializeObject(list.Value));
 

@@ -46,6 +46,7 @@ namespace RalsaLix.Core.Services
 		{
 			var response = await Send(new HttpRequestMessage(HttpMethod.Get, url)).ConfigureAwait(false);
 			var bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+			_fileStore.EnsureFolderExists(System.IO.Path.GetDirectoryName(filename));
 			_fileStore.WriteFile(filename, bytes);
 		}
 

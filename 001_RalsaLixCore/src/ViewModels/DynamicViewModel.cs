@@ -258,7 +258,7 @@ namespace RalsaLix.Core.ViewModels
                                 if (match)
                                 {
                                     Json["qrCode"] = result.Code;
-                                    Json["macAddress"] = macAddress;
+                                    Json[info.PropertyName] = macAddress;
                                 }
                                 await _userDialog.AlertAsync(message, match ? "QR Code" : "NO MATCH");
                             }

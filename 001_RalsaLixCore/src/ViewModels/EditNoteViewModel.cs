@@ -107,8 +107,7 @@ namespace RalsaLix.Core.ViewModels
                 Note.HotelId = Hotel.Id;
                 Note.CreatedDateTimeUtc = DateTime.UtcNow;
             }
-            // The type is always overwritten with "Note", whatever was chosen from NoteTypes.
-            Note.Type = "Note";
+            Note.Type = Note.Type ?? "Note";
             Note.ModifiedDateTimeUtc = DateTime.UtcNow;
             Note.Who = AppSettings.Instance.Name;
 

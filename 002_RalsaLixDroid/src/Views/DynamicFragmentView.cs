@@ -543,8 +543,8 @@ namespace RalsaLix.Droid.Views
             // being bound twice.
             if (barcodeType == "PellatraQrCode")
             {
-                _set.Bind(barcodeButton).For("Click").To(vm => vm.GetBarcodeCommand).WithConversion("CommandParameter", new BarcodeCommandInfo { BarcodeType = barcodeType, PropertyName = id, Suffix = roomSuffix });
                 var macAddressProperty = (string)control["macAddressProperty"] ?? "macAddress";
+                _set.Bind(barcodeButton).For("Click").To(vm => vm.GetBarcodeCommand).WithConversion("CommandParameter", new BarcodeCommandInfo { BarcodeType = barcodeType, PropertyName = macAddressProperty, Suffix = roomSuffix });
                 _set.Bind(barcodeText).For(x => x.Text).To(vm => vm.Json[macAddressProperty]).WithConversion("QrCodeCleaner", null);
                 return;
             }

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross's File plugin (Cirrious.MvvmCross.Plugins.File): paths relative to
-// a root folder that the platform sets (Android: the app's files folder).
+// a root folder that the platform sets (Android: the app's files folder). As MvvmCross's own,
+// a write creates no folder: the caller ensures it.
 using System.IO;
 
 namespace Cirrious.MvvmCross.Plugins.File
@@ -40,13 +41,11 @@ namespace Cirrious.MvvmCross.Plugins.File
 
         public void WriteFile(string path, string contents)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(NativePath(path)));
             System.IO.File.WriteAllText(NativePath(path), contents);
         }
 
         public void WriteFile(string path, byte[] contents)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(NativePath(path)));
             System.IO.File.WriteAllBytes(NativePath(path), contents);
         }
     }
