@@ -138,6 +138,12 @@ namespace RalsaLix.Core.Services
 			Announce(new RoomsChangedMessage(this));
 		}
 
+		public void DeleteRoom(string id)
+		{
+			Query(c => c.Execute("delete from HotelRoom where Id = ?", id));
+			Announce(new RoomsChangedMessage(this));
+		}
+
 		/// <summary>
 		/// Saves the room and queues its change: the room's fields and, under "changes", every
 		/// changed part since the last sync merged together.
@@ -521,6 +527,14 @@ namespace RalsaLix.Core.Services
 
 			var notes = await _restService.GetAsync<List<Note>>("/Api/Notes" + query).ConfigureAwait(false);
 			SaveFetched(notes, x => x.IsSynced = true, (c, x) => c.Find<Note>(x.Id), x => x.IsSynced);
+			// A synced note the server no longer holds was deleted there; unsynced ones stay.
+			var noteIds = notes.Select(x => x.Id).ToList();
+			Query(c =>
+			{
+				foreach (var gone in c.Table<Note>().Where(x => x.HotelId == hotelId && x.IsSynced).ToList().Where(x => !noteIds.Contains(x.Id)))
+					c.Execute("delete from Note where Id = ?", gone.Id);
+				return 0;
+			});
 			Announce(new NotesChangedMessage(this));
 
 			string etag;

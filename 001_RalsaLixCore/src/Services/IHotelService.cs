@@ -16,6 +16,7 @@ namespace RalsaLix.Core.Services
 		JObject GetTemplate(Hotel hotel, string key);
 		void UpdateRoom(HotelRoom room);
 		void UpdateRoom(HotelRoom room, JObject changed);
+		void DeleteRoom(string id);
 		void AddRoom(HotelRoom room);
 		Task Sync(string hotelId, SyncModes mode);
 		bool IsSyncing { get; }

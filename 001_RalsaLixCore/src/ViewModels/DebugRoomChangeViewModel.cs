@@ -88,9 +88,10 @@ namespace RalsaLix.Core.ViewModels
                             // Fix the list record
                             var room = HotelService.GetRoom(id);
                             // The room record is renamed before the change entry so both end up
-                            // under the cleaned id.
+                            // under the cleaned id, and neither stays under the old one.
                             room.Id = cleaned;
                             HotelService.UpdateRoom(room);
+                            HotelService.DeleteRoom(id);
  
                             roomChange.Id = cleaned;
                             // Either JSON payload may be null; each present one gets its "id"
@@ -108,6 +109,7 @@ namespace RalsaLix.Core.ViewModels
                                 roomChange.Json = JsonConvert.SerializeObject(json);
                             }
                             HotelService.UpdateRoomChange(roomChange);
+                            HotelService.DeleteRoomChange(id);
                         }
                     }
                     IToastPlugin toast = Cirrious.CrossCore.Mvx.Resolve<IToastPlugin>();
