@@ -107,7 +107,11 @@ namespace RalsaLix.Host
                         ((CompoundButton)Find(id)).Checked = rest == "on";
                         break;
                     case "select":
-                        ((AdapterView)Find(id)).SetSelection(int.Parse(rest));
+                        var spinner = (Spinner)Find(id);
+                        var position = int.Parse(rest);
+                        if (position < 0 || position >= (spinner.Adapter?.Items.Count ?? 0))
+                            return "no item " + position + " in " + id + "\n" + Render();
+                        spinner.SetSelection(position);
                         break;
                     case "page":
                         ((ViewPager)Find(id)).CurrentItem = int.Parse(rest);
@@ -213,9 +217,10 @@ namespace RalsaLix.Host
                 case ImageButton _:
                     break;
                 case ImageView image:
-                    if (image.Drawable == null)
+                    if (image.Drawable?.Bitmap != null)
+                        detail = " picture " + image.Drawable.Bitmap.Width + "x" + image.Drawable.Bitmap.Height;
+                    else if (name == null)
                         return null;
-                    detail = " picture " + image.Drawable.Bitmap.Width + "x" + image.Drawable.Bitmap.Height;
                     break;
                 case ViewPager pager:
                     detail = " page " + pager.CurrentItem + " of [" + string.Join(" | ", pager.Titles) + "]";

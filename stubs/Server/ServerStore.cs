@@ -19,6 +19,10 @@ namespace RalsaLix.Server
             _data = data;
             foreach (var message in List("messages").OfType<JsonObject>())
                 message["seq"] = ++_messageSequence;
+            // Each user's key comes from the seed's name and password, so a restart of the server
+            // signs no one out.
+            foreach (var user in List("users").OfType<JsonObject>())
+                user["authKey"] = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes((string)user["userName"] + ":" + (string)user["password"])), 0, 16);
         }
 
         public static ServerStore Load(string seedPath) => new ServerStore((JsonObject)JsonNode.Parse(File.ReadAllText(seedPath)));
@@ -42,11 +46,7 @@ namespace RalsaLix.Server
             lock (_data)
             {
                 var user = Find(List("users"), "userName", userName);
-                if (user == null || (string)user["password"] != password)
-                    return null;
-                // The same key every time, so a restart of the server signs no one out.
-                user["authKey"] ??= Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(userName + ":" + password)), 0, 16);
-                return user;
+                return user == null || (string)user["password"] != password ? null : user;
             }
         }
 

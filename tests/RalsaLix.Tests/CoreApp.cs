@@ -94,7 +94,7 @@ namespace RalsaLix.Tests
 
         /// <summary>Builds a view model as the platform's loader does: Init with the values, then Start.</summary>
         public T Load<T>(object nav = null) where T : MvxViewModel
-            => (T)new MvxViewModelLoader().LoadViewModel(new MvxViewModelRequest(typeof(T), nav), null);
+            => (T)new MvxViewModelLoader().LoadViewModel(new MvxViewModelRequest(typeof(T), nav));
 
         /// <summary>Runs a sync once the one a screen started has ended.</summary>
         public void Sync(string hotelId, SyncModes mode)

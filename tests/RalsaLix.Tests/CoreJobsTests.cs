@@ -191,7 +191,7 @@ namespace RalsaLix.Tests
             Assert.Single(report.NotesList);
 
             report.AddNoteCommand.Execute(null);
-            var editor = (EditNoteViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(app.Shown.Last(), null);
+            var editor = (EditNoteViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(app.Shown.Last());
             editor.Note.Text = "Lobby TV needs a new mount";
             editor.SaveCommand.Execute(null);
             Assert.Equal(2, report.NotesList.Count);
@@ -199,7 +199,7 @@ namespace RalsaLix.Tests
             Assert.Equal("Terry Walsh", note.Who);
 
             report.EditNoteCommand.Execute(note);
-            editor = (EditNoteViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(app.Shown.Last(), null);
+            editor = (EditNoteViewModel)new Cirrious.MvvmCross.ViewModels.MvxViewModelLoader().LoadViewModel(app.Shown.Last());
             Assert.Equal("Lobby TV needs a new mount", editor.Note.Text);
             editor.Note.Text = "Lobby TV mounted";
             editor.SaveCommand.Execute(null);

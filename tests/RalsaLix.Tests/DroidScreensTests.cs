@@ -68,14 +68,14 @@ namespace RalsaLix.Tests
             using var app = new DroidApp(server);
             var picture = Path.Combine(app.Folder, "picked.jpg");
             using (var file = File.Create(picture))
-                new Bitmap(640, 480).Compress(Bitmap.CompressFormat.Jpeg, 90, file);
+                new Bitmap(2048, 1536).Compress(Bitmap.CompressFormat.Jpeg, 90, file);
 
             var asked = app.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "tap galleryButton");
             Assert.Contains("asks: Gallery", asked);
             var screen = app.Run("answer " + picture);
 
-            // BitmapHelper samples the 640x480 picture down to fit the 120x90 view.
-            Assert.Contains("imageView ImageView picture 128x96", screen);
+            // The 120dp x 90dp view is 360x270 px; BitmapHelper's factor 5 decodes at 4.
+            Assert.Contains("imageView ImageView picture 512x384", screen);
             var stored = (string)JsonNode.Parse(Mvx.Resolve<IHotelService>().GetRoom("hotels/1/rooms/101").Json)["info"]["picRoomNumber"];
             Assert.StartsWith("Images/Photos/", stored);
             Assert.Equal("In Progress", Mvx.Resolve<IHotelService>().GetRoom("hotels/1/rooms/101").Status);

@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
+using Mvvm.Framework;
 using RalsaLix.Core.ViewModels;
 
 namespace RalsaLix.Droid.Views
@@ -41,7 +42,7 @@ namespace RalsaLix.Droid.Views
 
         private void Inflate(int layoutId, int containerId, object viewModel)
         {
-            var context = new MvxAndroidBindingContext(this, new MvxLayoutInflaterHolder(LayoutInflater), viewModel);
+            var context = new MvxAndroidBindingContext(this, new LayoutInflaterProvider(LayoutInflater), viewModel);
             context.BindingInflate(layoutId, FindViewById<ViewGroup>(containerId));
         }
 

@@ -14,7 +14,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
-        public string Icon { get; set; }
         public bool NoHistory { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
@@ -198,8 +197,6 @@ namespace Android.App
         public View FindViewById(int id) => _content?.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
-
-        public void RunOnUiThread(Action action) => AndroidHost.RunOnMainThread(action);
     }
 
     public abstract class Service : Context

@@ -124,9 +124,9 @@ namespace Android.App
         public static bool Crashed { get; private set; }
 
         /// <summary>
-        /// An exception that reaches the main loop goes to the app's handlers; unless one handles
-        /// it the app stops: its screens go and the host shows that it stopped. Work under way in
-        /// the background goes on.
+        /// An exception that reaches the main loop goes to the app's handlers, then the app stops:
+        /// its screens go and the host shows that it stopped. Work under way in the background
+        /// goes on.
         /// </summary>
         private static void Crash(Exception exception)
         {
@@ -135,8 +135,6 @@ namespace Android.App
                 return;
             var args = new Android.Runtime.RaiseThrowableEventArgs(exception);
             Android.Runtime.AndroidEnvironment.RaiseThrowable(args);
-            if (args.Handled)
-                return;
             Crashed = true;
             Activities.Clear();
             Dialogs.Clear();

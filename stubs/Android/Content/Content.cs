@@ -245,7 +245,14 @@ namespace Android.Content.Res
 
         public Android.Graphics.Color GetColor(int id) => Android.Graphics.Color.ParseColor(Value(id));
 
-        public int GetDimensionPixelSize(int id) => (int)float.Parse(new string(Value(id).TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), System.Globalization.CultureInfo.InvariantCulture);
+        public int GetDimensionPixelSize(int id) => Pixels(Value(id));
+
+        /// <summary>A dimension in pixels: dp and sp are scaled by the display's density, as Android does; px is as given.</summary>
+        internal static int Pixels(string value)
+        {
+            var number = float.Parse(new string(value.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), System.Globalization.CultureInfo.InvariantCulture);
+            return value.EndsWith("px") ? (int)number : (int)(number * new Android.Util.DisplayMetrics().Density + 0.5f);
+        }
 
         public string GetString(int id) => Value(id);
 

@@ -155,7 +155,10 @@ namespace Android.Graphics
             }
             if (options.OutWidth < 0 || options.InJustDecodeBounds)
                 return null;
-            var sample = Math.Max(1, options.InSampleSize);
+            // As Android's decoder: the sample size is rounded down to a power of two.
+            var sample = 1;
+            while (sample * 2 <= options.InSampleSize)
+                sample *= 2;
             return new Bitmap(options.OutWidth / sample, options.OutHeight / sample);
         }
     }

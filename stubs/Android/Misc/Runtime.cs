@@ -30,7 +30,6 @@ namespace Android.Runtime
         }
 
         public System.Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment

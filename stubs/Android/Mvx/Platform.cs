@@ -207,7 +207,7 @@ namespace MvvmCross.Droid.Support
             base.OnCreate(bundle);
             BindingContext = new MvxAndroidBindingContext(this, new MvxLayoutInflaterHolder(LayoutInflater));
             var request = Intent?.Request ?? new MvxViewModelRequest(MvxAndroidViewPresenter.ViewModelTypeOf(GetType()), null);
-            ViewModel = new MvxViewModelLoader().LoadViewModel(request, null);
+            ViewModel = new MvxViewModelLoader().LoadViewModel(request);
         }
 
         public override void SetContentView(int layoutResId)

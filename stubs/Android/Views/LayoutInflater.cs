@@ -168,7 +168,7 @@ namespace Android.Views
                 case "wrap_content": return ViewGroup.LayoutParams.WrapContent;
                 case "match_parent":
                 case "fill_parent": return ViewGroup.LayoutParams.MatchParent;
-                default: return int.Parse(new string(value.TakeWhile(char.IsDigit).ToArray()));
+                default: return Android.Content.Res.Resources.Pixels(value);
             }
         }
 

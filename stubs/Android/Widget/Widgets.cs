@@ -101,8 +101,17 @@ namespace Android.Widget
         public ArrayAdapter Adapter { get; set; }
         public int Threshold { get; set; }
 
-        /// <summary>What the drop-down offers for the text typed so far.</summary>
-        public IList<object> Suggestions => Adapter == null || Text.Length < Threshold ? new List<object>() : Adapter.Suggest(Text).ToList();
+        /// <summary>What the drop-down offers for the text typed so far: the adapter's items once its filter has run on that text.</summary>
+        public IList<object> Suggestions
+        {
+            get
+            {
+                if (Adapter == null || Text.Length < Threshold)
+                    return new List<object>();
+                Adapter.Filter.InvokeFilter(Text);
+                return Adapter.Items.ToList();
+            }
+        }
     }
 
     public class Button : TextView
@@ -250,18 +259,77 @@ namespace Android.Widget
         public Java.Lang.Integer CurrentMinute { get; set; } = (Java.Lang.Integer)0;
     }
 
-    public class ArrayAdapter : Java.Lang.Object
+    public interface IFilterable
     {
+        Filter Filter { get; }
+    }
+
+    /// <summary>Android runs PerformFiltering on a worker thread, then PublishResults on the main thread; here one after the other.</summary>
+    public abstract class Filter : Java.Lang.Object
+    {
+        protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
+
+        protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
+
+        public void InvokeFilter(string constraint)
+        {
+            var text = new Java.Lang.String(constraint);
+            PublishResults(text, PerformFiltering(text));
+        }
+
+        public class FilterResults : Java.Lang.Object
+        {
+            public int Count { get; set; }
+        }
+    }
+
+    /// <summary>Its items are a copy of those it is given; its own filter keeps those whose text, or a word of it, starts with what is typed, whatever the case.</summary>
+    public class ArrayAdapter : Java.Lang.Object, IFilterable
+    {
+        private readonly List<object> _original;
+
         public ArrayAdapter(Context context, int textViewResourceId, IList objects)
         {
             Items = objects.Cast<object>().ToList();
+            _original = Items.ToList();
         }
 
+        /// <summary>The items shown now.</summary>
         public IList<object> Items { get; private set; }
         public object GetItem(int position) => Items[position];
+        public void Clear() => Items.Clear();
 
-        /// <summary>The items to offer for a typed text; all of them unless an adapter filters.</summary>
-        public virtual IEnumerable<object> Suggest(string text) => Items;
+        public void AddAll(ICollection collection)
+        {
+            foreach (var item in collection)
+                Items.Add(item);
+        }
+
+        public virtual Filter Filter => new PrefixFilter(this);
+
+        private class PrefixFilter : Filter
+        {
+            private readonly ArrayAdapter _adapter;
+            private List<object> _matches;
+
+            public PrefixFilter(ArrayAdapter adapter)
+            {
+                _adapter = adapter;
+            }
+
+            protected override FilterResults PerformFiltering(Java.Lang.ICharSequence constraint)
+            {
+                var prefix = constraint.ToString().ToLowerInvariant();
+                _matches = _adapter._original.Where(x => (" " + x.ToString().ToLowerInvariant()).Contains(" " + prefix)).ToList();
+                return new FilterResults { Count = _matches.Count };
+            }
+
+            protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
+            {
+                _adapter.Clear();
+                _adapter.AddAll(_matches);
+            }
+        }
     }
 
     public class AdapterView : ViewGroup

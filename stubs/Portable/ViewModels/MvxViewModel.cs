@@ -119,8 +119,6 @@ namespace Cirrious.MvvmCross.ViewModels
         {
         }
 
-        public void ReloadState(IMvxBundle state) => ReloadFromBundle(state);
-
         protected virtual void SaveStateToBundle(IMvxBundle bundle)
         {
         }
@@ -132,8 +130,8 @@ namespace Cirrious.MvvmCross.ViewModels
 
     public class MvxViewModelLoader
     {
-        /// <summary>Builds the view model through the container, calls Init(values), ReloadFromBundle on a restore, then Start.</summary>
-        public MvxViewModel LoadViewModel(MvxViewModelRequest request, IMvxBundle savedState)
+        /// <summary>Builds the view model through the container, calls Init(values), then Start.</summary>
+        public MvxViewModel LoadViewModel(MvxViewModelRequest request)
         {
             var viewModel = (MvxViewModel)MvxSimpleIoCContainer.Instance.IocConstruct(request.ViewModelType);
             foreach (var init in request.ViewModelType.GetMethods().Where(m => m.Name == "Init" && m.GetParameters().Length == 1))
@@ -141,8 +139,6 @@ namespace Cirrious.MvvmCross.ViewModels
                 var bundle = (MvxBundle)request.ParameterValues;
                 init.Invoke(viewModel, new[] { bundle.Read(init.GetParameters()[0].ParameterType) });
             }
-            if (savedState != null)
-                viewModel.ReloadState(savedState);
             viewModel.Start();
             return viewModel;
         }

@@ -13,12 +13,9 @@ namespace RalsaLix.Droid.Views.Adapters
     /// </summary>
     public class MvxViewPagerFragmentAdapter : FragmentPagerAdapter
     {
-        private readonly Context _context;
-
         public MvxViewPagerFragmentAdapter(Context context, FragmentManager fragmentManager, IEnumerable<FragmentInfo> fragments)
             : base(fragmentManager)
         {
-            _context = context;
             Fragments = fragments.ToList();
         }
 
