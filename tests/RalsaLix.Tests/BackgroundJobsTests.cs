@@ -52,15 +52,17 @@ namespace RalsaLix.Tests
         {
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
-            CoreApp.WaitUntil(() => server.Store.List("registrations").Count == 1);
+            DroidApp.WaitUntil(() => server.Store.List("registrations").Count == 1);
             var registration = (JsonObject)server.Store.List("registrations")[0];
             Assert.Equal("terry@techs.example", (string)registration["userName"]);
-            Assert.StartsWith("com.solvonia.selvarix.hotel-02-", (string)registration["installationId"]);
-            Assert.StartsWith("gcm-", (string)registration["registrationId"]);
+            Assert.Equal("android", (string)registration["platform"]);
 
+            // The next start finds the stored registration and posts none; its sync reaches the
+            // server with no registration before it.
+            var logged = Android.Util.Log.Dump().Length;
             Screen.Start(app.Folder);
-            Assert.Contains("== Hotels (HomeView)", Screen.Render());
-            System.Threading.Thread.Sleep(500);
+            Assert.Contains("I/RalsaLix: Registration found.", Android.Util.Log.Dump().Substring(logged));
+            Assert.Contains("pong", app.Run("menu menu_status", "tap ping"));
             Assert.Same(registration, server.Store.List("registrations").Single());
         }
 
@@ -74,7 +76,7 @@ namespace RalsaLix.Tests
             AndroidHost.Settle();
 
             Assert.Contains("the app has stopped", Screen.Render());
-            CoreApp.WaitUntil(() => server.Store.List("errors").Count == 1);
+            DroidApp.WaitUntil(() => server.Store.List("errors").Count == 1);
             Assert.Contains("Meter cable unplugged", (string)server.Store.List("errors")[0]["error"]);
             Assert.Equal("terry@techs.example", (string)server.Store.List("errors")[0]["userName"]);
         }

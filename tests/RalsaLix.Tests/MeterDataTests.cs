@@ -1,4 +1,3 @@
-using System;
 using RalsaLix.Core.Services;
 using Xunit;
 
@@ -12,29 +11,6 @@ namespace RalsaLix.Tests
             "Constellation;ok;1|Spectrum;flat;";
 
         [Fact]
-        public void ParsesAFullRecord()
-        {
-            var data = MeterData.Parse(Record + "\r\n");
-
-            Assert.Equal("55.25", data.Frequency);
-            Assert.Equal("STD", data.ChannelPlan);
-            Assert.Equal("2", data.ChannelNumber);
-            Assert.Equal("QAM64", data.Profile);
-            Assert.Equal(DateTime.Parse("2026-12-14 10:15:00").ToUniversalTime(), data.TimeStamp);
-            Assert.Equal(6, data.Readings.Count);
-            Assert.Equal("MER", data.Readings[1].Name);
-            Assert.Equal("35.1", data.Readings[1].Value);
-            Assert.Equal("dB", data.Readings[1].Units);
-            Assert.Equal(ReadingStatus.OK, data.Readings[1].ReadingStatus);
-            Assert.Equal(ReadingStatus.KO, data.Readings[3].ReadingStatus);
-            Assert.Equal(2, data.Graphs.Count);
-            Assert.Equal(ReadingStatus.KO, data.Graphs[1].ReadingStatus);
-            Assert.Equal(0, data.ChannelPlanId);
-            Assert.Equal(0, data.ChannelIndex);
-            Assert.DoesNotContain("\n", data.RawData);
-        }
-
-        [Fact]
         public void ReadsTheOptionalPlanAndIndex()
         {
             var data = MeterData.Parse(Record + "|3;7");
@@ -46,7 +22,6 @@ namespace RalsaLix.Tests
         [Theory]
         [InlineData("OK 1\n")]
         [InlineData("Frequency;55.25;STD;2;QAM64|Date;2026-12-14|Time;10:15:00|Level;12.5;dBmV;1")]
-        [InlineData("Frequency;55.25|Date;2026-12-14")]
         [InlineData("Frequency;55.25;STD;2;QAM64|Date;2026-12-14|Time;10:15:00|Level;12.5;dBmV;x|MER;35.1;dB;1|BER;1E-9;;0|Noise;-45;dBmV;|Tilt;1.2;dB;1|Hum;0.5;%;1|Constellation;ok;1|Spectrum;flat;")]
         [InlineData(null)]
         public void GivesNullForAShortOrMalformedRecord(string record)

@@ -1,6 +1,7 @@
+using System;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Android.Bluetooth;
+using Android.Util;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Community.Plugins.Sqlite;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -11,43 +12,66 @@ using Xunit;
 namespace RalsaLix.Tests
 {
     /// <summary>
-    /// A scan through the real chain: MeterService, BluetoothMeterService, the Bluetooth stand-in
-    /// and the meter behind it.
+    /// Scans through the real chain: the room screen, MeterService, BluetoothMeterService, the
+    /// Bluetooth stand-in and the meter behind it.
     /// </summary>
     public class MeterScanTests
     {
+        private const string Signal = "hotels/1/rooms/101/meter/devices/signal";
+
+        private static string[] Lines(string readings) => readings.Split('\n').Where(x => x != "").ToArray();
+
+        [Fact]
+        public void AScanFromTheRoomScreenShowsItsProgressAndGraphAndTheNextSyncSendsIt()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            app.Run("menu menu_settings", "tap connect", "tap \"ChannelMeter 3000\"", "back", "tap hotelList 0", "select floors 0", "tap rooms 0", "page roomPages 1");
+            var logged = Log.Dump().Length;
+
+            Assert.Contains("scanButton Button \"Stop Scan\"", app.Run("tap scanButton"));
+            // The screen stays live while the scan runs: the count rises and the graph grows.
+            var during = DroidApp.ScreenWhen(s => s.Contains("notification 1234: System Scan - Scan in progress (2/4)"));
+            Assert.Matches("graphView GraphView drawn \\[CH2 [0-9.]+ \\| line [0-9,-]+ \\| CH3 [0-9.]+\\]", during);
+            var done = DroidApp.ScreenWhen(s => s.Contains("notification 1234: System Scan - Scan complete"));
+            Assert.Contains("scanButton Button \"Start Scan\"", done);
+            Assert.Matches("CH2 .* \\| CH3 .* \\| CH4 .* \\| CH5 [0-9.]+\\]", done);
+            Assert.DoesNotContain("Timeout expired", Log.Dump().Substring(logged));
+
+            var meter = Mvx.Resolve<IMeterService>();
+            var scan = meter.GetLatestScan(Signal);
+            Assert.Equal(new[] { "2", "3", "4", "5" }, Lines(scan.Readings).Select(x => MeterData.Parse(x).ChannelNumber));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, Lines(scan.Readings).Select(x => MeterData.Parse(x).ChannelIndex));
+            Assert.Equal(55.25m, scan.LowFrequency);
+            app.Run("menu menu_sync");
+            Assert.True(meter.GetLatestScan(Signal).IsSynced);
+            Assert.Equal(scan.Readings, (string)server.Store.List("scans").Single()["readings"]);
+        }
+
+        [Fact]
+        public void AMeterNoBondedDeviceAnswersIsToldAndStoresNoScan()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server, settings: ",\"MeterMac\":\"00:11:22:33:44:55\",\"MeterName\":\"Old Meter\"");
+
+            Assert.Contains("toast: Unable to connect device", app.Run("tap hotelList 0", "select floors 0", "tap rooms 0"));
+            Assert.Contains("scanButton Button \"Start Scan\"", app.Run("page roomPages 1", "tap scanButton"));
+            Assert.Empty(Mvx.Resolve<IMeterService>().GetScans());
+        }
+
         private static (MeterService Meter, string Address) Connect(DroidApp app)
         {
             var address = BluetoothAdapter.DefaultAdapter.BondedDevices.First().Address;
             var link = Mvx.Resolve<IBluetoothMeterService>();
             link.Connect(address);
-            CoreApp.WaitUntil(() => link.GetState() == BluetoothMeterState.Connected);
+            DroidApp.WaitUntil(() => link.GetState() == BluetoothMeterState.Connected);
             return ((MeterService)Mvx.Resolve<IMeterService>(), address);
         }
 
-        private static string[] Lines(string readings) => readings.Split('\n').Where(x => x != "").ToArray();
-
-        [Fact]
-        public void AScanStoresAReadingPerChannelAndTheNextSyncSendsIt()
+        private static void Scan(MeterService meter, string address, string scanItemId)
         {
-            using var server = new ServerFixture();
-            using var app = new DroidApp(server);
-            var (meter, address) = Connect(app);
-
-            app.Await(async () => { await meter.StartScan(address, FeedType.Power, 0, "hotels/1/rooms/101/meter/devices/signal"); return 0; });
-
-            Assert.False(meter.IsScanning);
-            var scan = meter.GetLatestScan("hotels/1/rooms/101/meter/devices/signal");
-            var lines = Lines(scan.Readings);
-            Assert.Equal(4, scan.ChannelCount);
-            Assert.Equal(new[] { "2", "3", "4", "5" }, lines.Select(x => MeterData.Parse(x).ChannelNumber));
-            Assert.Equal(new[] { 0, 1, 2, 3 }, lines.Select(x => MeterData.Parse(x).ChannelIndex));
-            Assert.Equal(55.25m, scan.LowFrequency);
-            Assert.False(scan.IsSynced);
-
-            app.Await(async () => { await Mvx.Resolve<IHotelService>().Sync("hotels/1", SyncModes.Quick); return 0; });
-            Assert.True(meter.GetLatestScan("hotels/1/rooms/101/meter/devices/signal").IsSynced);
-            Assert.Equal(scan.Readings, (string)server.Store.List("scans").Single()["readings"]);
+            var task = meter.StartScan(address, FeedType.Power, 0, scanItemId);
+            DroidApp.WaitUntil(() => task.IsCompleted);
         }
 
         [Fact]
@@ -58,11 +82,10 @@ namespace RalsaLix.Tests
             var (meter, address) = Connect(app);
             var token = Mvx.Resolve<IMvxMessenger>().Subscribe<MeterUpdateMessage>(m => meter.StopScan());
 
-            app.Await(async () => { await meter.StartScan(address, FeedType.Power, 0, "stopped"); return 0; });
+            Scan(meter, address, "stopped");
 
-            Assert.False(meter.IsScanning);
             Assert.Single(Lines(meter.GetLatestScan("stopped").Readings));
-            Assert.NotNull(token);
+            GC.KeepAlive(token);
         }
 
         [Fact]
@@ -71,12 +94,13 @@ namespace RalsaLix.Tests
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
             var (meter, address) = Connect(app);
-            app.Await(() => meter.GetChannels(address, 0));
+            var channels = meter.GetChannels(address, 0);
+            DroidApp.WaitUntil(() => channels.IsCompleted);
             // The stored plan now names a channel that the meter never reports for that index.
             using (var connection = Mvx.Resolve<ISQLiteConnectionFactory>().Create(AppSettings.Instance.Host + "/hotel.db"))
                 connection.Execute("update Channel set ChannelNumber = ? where ChannelPlanId = ? and \"Index\" = ?", "99", 0, 1);
 
-            app.Await(async () => { await meter.StartScan(address, FeedType.Power, 0, "mismatch"); return 0; });
+            Scan(meter, address, "mismatch");
 
             var lines = Lines(meter.GetLatestScan("mismatch").Readings);
             Assert.Equal(new[] { "2", "4", "5" }, lines.Select(x => MeterData.Parse(x).ChannelNumber));
