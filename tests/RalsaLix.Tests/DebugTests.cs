@@ -1,6 +1,4 @@
-using System.IO;
 using System.Text.Json.Nodes;
-using Android.Graphics;
 using Cirrious.CrossCore;
 using RalsaLix.Core.Models;
 using RalsaLix.Core.Services;
@@ -65,9 +63,7 @@ namespace RalsaLix.Tests
         {
             var server = new ServerFixture();
             using var app = new DroidApp(server);
-            var picture = Path.Combine(app.Folder, "picked.jpg");
-            using (var file = File.Create(picture))
-                new Bitmap(640, 480).Compress(Bitmap.CompressFormat.Jpeg, 90, file);
+            var picture = app.Picture(640, 480);
             app.Run("tap hotelList 0", "select floors 0", "tap rooms 0");
             server.Dispose();
             app.Run("tap galleryButton", "answer " + picture);

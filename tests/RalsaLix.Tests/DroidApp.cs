@@ -72,6 +72,15 @@ namespace RalsaLix.Tests
         /// <summary>Runs the host's commands; the screen after the last.</summary>
         public string Run(params string[] commands) => commands.Select(Screen.Execute).ToList().Last();
 
+        /// <summary>A JPEG of that size in the app's folder, as a picture the camera or gallery gives.</summary>
+        public string Picture(int width, int height)
+        {
+            var path = Path.Combine(Folder, "picked-" + width + ".jpg");
+            using (var file = File.Create(path))
+                new Android.Graphics.Bitmap(width, height).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, file);
+            return path;
+        }
+
         /// <summary>Runs the main loop, as the host does between commands, until the condition holds.</summary>
         public static void WaitUntil(Func<bool> condition)
         {

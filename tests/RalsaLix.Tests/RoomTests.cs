@@ -1,7 +1,5 @@
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
-using Android.Graphics;
 using Cirrious.CrossCore;
 using RalsaLix.Core.Models;
 using RalsaLix.Core.Services;
@@ -15,15 +13,6 @@ namespace RalsaLix.Tests
         private static HotelRoom Room(string number) => Mvx.Resolve<IHotelService>().GetRoom("hotels/1/rooms/" + number);
 
         private static JsonNode Survey(string number) => JsonNode.Parse(Room(number).Json);
-
-        /// <summary>A JPEG of that size in the app's folder, as a picture the camera or gallery gives.</summary>
-        private static string Picture(DroidApp app, int width, int height)
-        {
-            var path = Path.Combine(app.Folder, "picked-" + width + ".jpg");
-            using (var file = File.Create(path))
-                new Bitmap(width, height).Compress(Bitmap.CompressFormat.Jpeg, 90, file);
-            return path;
-        }
 
         [Fact]
         public void TheFloorListNamesTheFloorOrStatusWhoseRoomsItLists()
@@ -125,7 +114,7 @@ namespace RalsaLix.Tests
         {
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
-            var picture = Picture(app, 2048, 1536);
+            var picture = app.Picture(2048, 1536);
 
             Assert.Contains("asks: Camera", app.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "tap takeButton"));
             var screen = app.Run("answer " + picture);
@@ -144,7 +133,7 @@ namespace RalsaLix.Tests
             using var server = new ServerFixture();
             using (var terry = new DroidApp(server))
             {
-                terry.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "tap galleryButton", "answer " + Picture(terry, 640, 480));
+                terry.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "tap galleryButton", "answer " + terry.Picture(640, 480));
                 DroidApp.WaitUntil(() => server.Store.List("photos").Count == 1);
             }
 
