@@ -46,15 +46,16 @@ namespace RalsaLix.Tests
             Assert.Contains("roomChanges MvxListView 2 row(s)\n    [0] hotels/1/rooms/Lobby-Bar-2 | {\"id\":\"hotels/1/rooms/Lobby-Bar-2\"", changes);
             Assert.Contains("[1] hotels/1/rooms/Pool-Deck", changes);
 
-            Assert.Contains("dialog: Delete Room Change - Are you sure you want to delete this item? [Yes | No]", app.Run("tap delete"));
+            app.RunUntil("tap delete", "dialog: Delete Room Change - Are you sure you want to delete this item? [Yes | No]");
             Assert.Contains("roomChanges MvxListView 2 row(s)", app.Run("answer No"));
-            Assert.Contains("roomChanges MvxListView 1 row(s)\n    [0] hotels/1/rooms/Pool-Deck", app.Run("tap delete", "answer Yes"));
+            app.RunUntil("tap delete", "dialog: Delete Room Change");
+            app.RunUntil("answer Yes", "roomChanges MvxListView 1 row(s)\n    [0] hotels/1/rooms/Pool-Deck");
             Assert.Contains("rooms MvxListView 2 row(s)\n    [0] Lobby Bar #2 | Pending\n    [1] Pool Deck | Pending", app.Run("back"));
             Assert.Equal("Lobby Bar #2", Mvx.Resolve<IHotelService>().GetRoom("hotels/1/rooms/Lobby-Bar-2").RoomNumber);
 
             // The server comes back with the same keys, and the sync sends the change left.
             using var restarted = new ServerFixture(server.Port, seed);
-            app.Run("menu menu_sync");
+            app.Sync();
             Assert.Empty(Mvx.Resolve<IHotelService>().GetChangeList());
         }
 
@@ -66,12 +67,14 @@ namespace RalsaLix.Tests
             var picture = app.Picture(640, 480);
             app.Run("tap hotelList 0", "select floors 0", "tap rooms 0");
             server.Dispose();
-            app.Run("tap galleryButton", "answer " + picture);
+            app.Run("tap galleryButton");
+            app.RunUntil("answer " + picture, "imageView ImageView picture");
             ((MeterService)Mvx.Resolve<IMeterService>()).AddScan(new ChannelScan { ScanItemId = "hotels/1/rooms/101/meter/devices/signal", ChannelCount = 4 });
             Assert.Matches("photos MvxListView 1 row\\(s\\)\n    \\[0\\] hotels/1/rooms/101 \\| picRoomNumber \\| Images/Photos/", app.Run("back", "menu menu_status", "page debugPages 3"));
 
             Assert.Contains("[0] hotels/1/rooms/101/meter/devices/signal | 4 | False | Delete", app.Run("page debugPages 4"));
-            Assert.Contains("channelScans MvxListView 0 row(s)", app.Run("tap delete", "answer Yes"));
+            app.RunUntil("tap delete", "dialog: ");
+            app.RunUntil("answer Yes", "channelScans MvxListView 0 row(s)");
             Assert.Empty(Mvx.Resolve<IMeterService>().GetScans());
         }
     }

@@ -72,6 +72,16 @@ namespace RalsaLix.Tests
         /// <summary>Runs the host's commands; the screen after the last.</summary>
         public string Run(params string[] commands) => commands.Select(Screen.Execute).ToList().Last();
 
+        /// <summary>The Sync menu item once the sync under way has ended (a second one would be dropped), and the screen once it has run.</summary>
+        public string Sync()
+        {
+            WaitUntil(() => !Cirrious.CrossCore.Mvx.Resolve<IHotelService>().IsSyncing);
+            Run("menu menu_sync");
+            WaitUntil(() => !Cirrious.CrossCore.Mvx.Resolve<IHotelService>().IsSyncing);
+            AndroidHost.Settle();
+            return Screen.Render();
+        }
+
         /// <summary>A JPEG of that size in the app's folder, as a picture the camera or gallery gives.</summary>
         public string Picture(int width, int height)
         {
@@ -79,6 +89,13 @@ namespace RalsaLix.Tests
             using (var file = File.Create(path))
                 new Android.Graphics.Bitmap(width, height).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, file);
             return path;
+        }
+
+        /// <summary>Runs the command, then the main loop until the screen shows what is expected (a dialog or picture that comes a moment later); that screen.</summary>
+        public string RunUntil(string command, string expected)
+        {
+            Run(command);
+            return ScreenWhen(s => s.Contains(expected));
         }
 
         /// <summary>Runs the main loop, as the host does between commands, until the condition holds.</summary>

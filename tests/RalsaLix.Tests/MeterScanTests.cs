@@ -43,7 +43,7 @@ namespace RalsaLix.Tests
             Assert.Equal(new[] { "2", "3", "4", "5" }, Lines(scan.Readings).Select(x => MeterData.Parse(x).ChannelNumber));
             Assert.Equal(new[] { 0, 1, 2, 3 }, Lines(scan.Readings).Select(x => MeterData.Parse(x).ChannelIndex));
             Assert.Equal(55.25m, scan.LowFrequency);
-            app.Run("menu menu_sync");
+            app.Sync();
             Assert.True(meter.GetLatestScan(Signal).IsSynced);
             Assert.Equal(scan.Readings, (string)server.Store.List("scans").Single()["readings"]);
         }

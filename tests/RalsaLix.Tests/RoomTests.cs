@@ -56,7 +56,8 @@ namespace RalsaLix.Tests
             app.Run("check \"Issue Resolved\" on");
             Assert.Equal("Completed", Room("301").Status);
 
-            app.Run("back", "menu menu_sync");
+            app.Run("back");
+            app.Sync();
             var onServer = server.Item("rooms", "hotels/1/rooms/101");
             Assert.Equal("Completed", (string)onServer["status"]);
             Assert.Equal("Cable loose", (string)JsonNode.Parse((string)onServer["json"])["info"]["comments"]);
@@ -80,7 +81,7 @@ namespace RalsaLix.Tests
             Assert.Contains("[2] 203 | Pending", app.Run("select floors 1"));
             Assert.Contains("[0] Lobby | Pending", app.Run("select floors 4"));
 
-            app.Run("menu menu_sync");
+            app.Sync();
             Assert.Equal("Pending", (string)server.Item("rooms", "hotels/1/rooms/203")["status"]);
             Assert.Equal("Public Areas", (string)server.Item("rooms", "hotels/1/rooms/Lobby")["floor"]);
         }
@@ -96,17 +97,22 @@ namespace RalsaLix.Tests
             using var app = new DroidApp(server);
             app.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "page roomPages 1");
 
-            Assert.Contains("dialog: QR Code - Room: 101\nMAC: a1:b2:c3:d4:e5:f6", app.Run("tap #10", "answer http://stb.example/setup?m=a1b2c3d4e5f6&rm=101"));
-            var screen = app.Run("back", "tap #14", "answer http://stb.example/setup?m=0a0b0c0d0e0f&rm=101", "back");
+            app.Run("tap #10");
+            app.RunUntil("answer http://stb.example/setup?m=a1b2c3d4e5f6&rm=101", "dialog: QR Code - Room: 101\nMAC: a1:b2:c3:d4:e5:f6");
+            app.Run("back", "tap #14");
+            app.RunUntil("answer http://stb.example/setup?m=0a0b0c0d0e0f&rm=101", "dialog: QR Code");
+            var screen = app.Run("back");
             Assert.Contains("#9 EditText \"a1:b2:c3:d4:e5:f6\"", screen);
             Assert.Contains("#13 EditText \"0a:0b:0c:0d:0e:0f\"", screen);
             Assert.Equal("0a:0b:0c:0d:0e:0f", (string)Survey("101")["devices"]["suiteMac"]);
 
-            screen = app.Run("tap #14", "answer http://stb.example/setup?m=111111111111&rm=102");
+            app.Run("tap #14");
+            screen = app.RunUntil("answer http://stb.example/setup?m=111111111111&rm=102", "dialog: NO MATCH");
             Assert.Contains("dialog: NO MATCH - Room: 102\nMAC: 11:11:11:11:11:11\n\n*** NO MATCH ***\n\nRoom should be: 101", screen);
             Assert.Equal("0a:0b:0c:0d:0e:0f", (string)Survey("101")["devices"]["suiteMac"]);
 
-            Assert.Contains("#17 EditText \"SN-4471\"", app.Run("back", "tap #18", "answer SN-4471"));
+            app.Run("back", "tap #18");
+            app.RunUntil("answer SN-4471", "#17 EditText \"SN-4471\"");
         }
 
         [Fact]
@@ -117,7 +123,7 @@ namespace RalsaLix.Tests
             var picture = app.Picture(2048, 1536);
 
             Assert.Contains("asks: Camera", app.Run("tap hotelList 0", "select floors 0", "tap rooms 0", "tap takeButton"));
-            var screen = app.Run("answer " + picture);
+            var screen = app.RunUntil("answer " + picture, "imageView ImageView picture");
 
             // The 120dp x 90dp view is 360x270 px; BitmapHelper's factor 5 decodes at 4.
             Assert.Contains("imageView ImageView picture 512x384", screen);
@@ -182,11 +188,13 @@ namespace RalsaLix.Tests
             Assert.Contains("Dana Ortiz | Checked in to room 102", screen);
             Assert.Contains("Terry Walsh | Checked in to room 101", screen);
 
-            screen = app.Run("back", "tap hotelList 0", "tap rooms 0", "page roomPages 2", "tap checkIn", "tap dnd", "answer 15:30");
+            app.Run("back", "tap hotelList 0", "tap rooms 0", "page roomPages 2", "tap checkIn");
+            app.RunUntil("tap dnd", "dialog: Select Time");
+            screen = app.RunUntil("answer 15:30", "Do Not Disturb until");
             Assert.Contains("checkIn Button \"Check In\"", screen);
             Assert.Matches("dndStatus TextView \"Do Not Disturb until .* 15:30:00\"", screen);
             Assert.Equal("Terry Walsh", (string)Survey("101")["dnd"]["techName"]);
-            app.Run("menu menu_sync");
+            app.Sync();
             var onServer = server.Item("techs", "hotels/1/techs/terry@techs.example");
             Assert.Null(onServer["checkedIn"]);
             Assert.NotNull(onServer["checkedOut"]);

@@ -24,17 +24,21 @@ namespace RalsaLix.Tests
             {
                 var report = dana.Run("tap hotelList 0", "menu home", "tap \"Daily Report\"", "tap addNote", "select noteType 2", "type noteText Cable tray blocked", "tap save");
                 Assert.Contains("[0] Dana Ortiz | Cable tray blocked", report);
-                Assert.Contains("noteType MvxSpinner \"Concern\"", dana.Run("tap notes 0"));
-                dana.Run("type noteText Cable tray cleared", "tap save", "menu menu_sync");
+                dana.RunUntil("tap notes 0", "noteType MvxSpinner \"Concern\"");
+                dana.Run("type noteText Cable tray cleared", "tap save");
+                dana.Sync();
                 Assert.Equal("Concern", (string)Note(server, "Cable tray cleared")["type"]);
 
-                dana.Run("tap notes 1", "tap delete", "menu menu_sync");
+                dana.RunUntil("tap notes 1", "noteText EditText \"Engineering has the spare remotes.\"");
+                dana.RunUntil("tap delete", "== Daily Report");
+                dana.Sync();
                 Assert.Null(Note(server, "Engineering has the spare remotes."));
             }
 
             // terry's sync drops the note deleted on the server and keeps, and sends, his own.
             Screen.Start(terry.Folder);
-            var synced = terry.Run("menu home", "tap \"Daily Report\"", "menu menu_sync");
+            terry.Run("menu home", "tap \"Daily Report\"");
+            var synced = terry.Sync();
             Assert.Contains("Terry Walsh | Written offline", synced);
             Assert.Contains("Dana Ortiz | Cable tray cleared", synced);
             Assert.DoesNotContain("Engineering has the spare remotes.", synced);

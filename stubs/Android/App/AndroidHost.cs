@@ -150,10 +150,13 @@ namespace Android.App
             public override void Send(SendOrPostCallback callback, object state) => RunOnMainThread(() => callback(state));
         }
 
-        /// <summary>Asks the host for a text (a scanned code, a picture's path); the host's answer completes it.</summary>
+        /// <summary>
+        /// Asks the host for a text (a scanned code, a picture's path); the host's answer completes
+        /// it, and what waits for it goes on at once, so the main loop has its work before it settles.
+        /// </summary>
         public static Task<string> Ask(string prompt)
         {
-            var question = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var question = new TaskCompletionSource<string>();
             lock (Questions)
                 Questions.Add(new KeyValuePair<string, TaskCompletionSource<string>>(prompt, question));
             return question.Task;

@@ -52,7 +52,7 @@ namespace Cirrious.MvvmCross.Plugins.PictureChooser.Droid
                         pictureAvailable(stream);
                 else
                     assumeCancelled();
-            }));
+            }), TaskContinuationOptions.ExecuteSynchronously);
         }
     }
 }
