@@ -54,8 +54,9 @@ namespace RalsaLix.Droid
         {
             Cirrious.CrossCore.Mvx.Error(e.ToString());
             
-            // Resolving or using the service may fail; that failure is only logged, so the
-            // original error is still rethrown.
+            // Resolving or using the service may fail; that failure is only logged. The error is
+            // not thrown again: it is already unhandled, and a rethrow from this async void method
+            // would reach the main loop as a new one, logged and uploaded again.
             try
             {
                 var hotelService = Cirrious.CrossCore.Mvx.Resolve<IHotelService>();
@@ -66,8 +67,6 @@ namespace RalsaLix.Droid
             {
                 Cirrious.CrossCore.Mvx.Error(ex.ToString());
             }
-
-            throw e;
         }
 
         protected override void Dispose(bool disposing)

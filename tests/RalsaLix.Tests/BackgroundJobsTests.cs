@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Android.App;
 using Cirrious.CrossCore;
 using RalsaLix.Core.Services;
@@ -71,11 +72,14 @@ namespace RalsaLix.Tests
         {
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
+            var logged = Android.Util.Log.Dump().Length;
 
             AndroidHost.Post(() => throw new InvalidOperationException("Meter cable unplugged"));
             AndroidHost.Settle();
 
             Assert.Contains("the app has stopped", Screen.Render());
+            // The handlers end the crash: nothing of it reaches the main loop a second time.
+            Assert.Single(Regex.Matches(Android.Util.Log.Dump().Substring(logged), "FATAL EXCEPTION"));
             DroidApp.WaitUntil(() => server.Store.List("errors").Count == 1);
             Assert.Contains("Meter cable unplugged", (string)server.Store.List("errors")[0]["error"]);
             Assert.Equal("terry@techs.example", (string)server.Store.List("errors")[0]["userName"]);

@@ -1,12 +1,18 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
 using Android.Bluetooth;
 using Android.Util;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Community.Plugins.Sqlite;
+using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using RalsaLix.Core.Helpers;
+using RalsaLix.Core.Models;
+using RalsaLix.Core.Plugins;
 using RalsaLix.Core.Services;
+using RalsaLix.Droid.Services;
 using Xunit;
 
 namespace RalsaLix.Tests
@@ -89,6 +95,55 @@ namespace RalsaLix.Tests
         }
 
         [Fact]
+        public void AOneChannelScanFromTheRoomScreenEndsItsNotificationAsComplete()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            var (meter, address) = Connect(app);
+            var channels = meter.GetChannels(address, 0);
+            DroidApp.WaitUntil(() => channels.IsCompleted);
+            using (var connection = Mvx.Resolve<ISQLiteConnectionFactory>().Create(AppSettings.Instance.Host + "/hotel.db"))
+                connection.Execute("delete from Channel where ChannelPlanId = ? and \"Index\" > ?", 0, 0);
+            app.Run("menu menu_settings", "tap connect", "tap \"ChannelMeter 3000\"", "back", "tap hotelList 0", "select floors 0", "tap rooms 0", "page roomPages 1");
+
+            app.Run("tap scanButton");
+
+            var done = DroidApp.ScreenWhen(s => s.Contains("scanButton Button \"Start Scan\""));
+            Assert.Contains("notification 1234: System Scan - Scan complete", done);
+        }
+
+        [Fact]
+        public void ConnectingAgainWhileConnectedKeepsTheNewLinkAndTellsOfNoLoss()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            var (meter, address) = Connect(app);
+
+            Connect(app);
+            var plans = meter.GetChannelPlans(address);
+            DroidApp.WaitUntil(() => plans.IsCompleted);
+
+            Assert.Equal(2, plans.Result.Count);
+            Assert.Equal(BluetoothMeterState.Connected, Mvx.Resolve<IBluetoothMeterService>().GetState());
+            Assert.DoesNotContain("Device connection was lost", AndroidHost.Toasts);
+        }
+
+        [Fact]
+        public void AScanWhoseLinkClosesMidwayEndsWithWhatItRead()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            var (meter, address) = Connect(app);
+            var link = (BluetoothMeterService)Mvx.Resolve<IBluetoothMeterService>();
+            var token = Mvx.Resolve<IMvxMessenger>().Subscribe<MeterUpdateMessage>(m => link.Stop());
+
+            Scan(meter, address, "closed");
+
+            Assert.Single(Lines(meter.GetLatestScan("closed").Readings));
+            GC.KeepAlive(token);
+        }
+
+        [Fact]
         public void ARecordForAnotherChannelIsDiscardedAfterFivePolls()
         {
             using var server = new ServerFixture();
@@ -105,6 +160,54 @@ namespace RalsaLix.Tests
             var lines = Lines(meter.GetLatestScan("mismatch").Readings);
             Assert.Equal(new[] { "2", "4", "5" }, lines.Select(x => MeterData.Parse(x).ChannelNumber));
             Assert.Equal(4, meter.GetLatestScan("mismatch").ChannelCount);
+        }
+
+        /// <summary>The app's link to the meter, except that the meter never takes a channel switch.</summary>
+        private class NoSwitchLink : IBluetoothMeterService
+        {
+            private readonly IBluetoothMeterService _link = Mvx.Resolve<IBluetoothMeterService>();
+
+            public BluetoothMeterState GetState() => _link.GetState();
+            public void Connect(string deviceAddress) => _link.Connect(deviceAddress);
+            public Task<string> Read() => _link.Read();
+
+            public void WriteLine(string s)
+            {
+                if (s.StartsWith("set channel"))
+                    throw new Java.IO.IOException("Broken pipe");
+                _link.WriteLine(s);
+            }
+        }
+
+        [Fact]
+        public void AChannelTheMeterWillNotSwitchToIsSkippedAndTheScanEnds()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            var (_, address) = Connect(app);
+            var meter = new MeterService(Mvx.Resolve<ISQLiteConnectionFactory>(), Mvx.Resolve<IMvxMessenger>(), Mvx.Resolve<IMvxFileStore>(), new NoSwitchLink(), Mvx.Resolve<IToastPlugin>());
+
+            Scan(meter, address, "noswitch");
+
+            Assert.False(meter.IsScanning);
+            Assert.Empty(Lines(meter.GetLatestScan("noswitch").Readings ?? ""));
+        }
+
+        [Fact]
+        public void AConnectionHeldPastTheTimeoutIsClosedAndItsSlotGivenBackOnce()
+        {
+            using var server = new ServerFixture();
+            using var app = new DroidApp(server);
+            var store = new DataStore(((MeterService)Mvx.Resolve<IMeterService>()).InitConnection);
+            var held = store.OpenConnection();
+
+            using (var next = store.OpenConnection())
+                Assert.Empty(next.Table<ChannelPlan>().ToList());
+            Assert.ThrowsAny<Exception>(() => held.Table<ChannelPlan>().ToList());
+            held.Dispose();
+            using (store.OpenConnection())
+            {
+            }
         }
     }
 }

@@ -27,13 +27,17 @@ namespace RalsaLix.Core.Services
 			if (!_semaphore.WaitOne(TimeSpan.FromSeconds(10)))
 			{
 				Mvx.Error("DataStore.OpenConnection: Timeout expired. Forcing connection close.");
+				// Disposing the held connection's wrapper closes it and gives its slot back once;
+				// this caller then takes the slot like any other.
+				_connection.Dispose();
+				_semaphore.WaitOne();
 			}
 			// Passes true only on the first call, so one-time setup runs once.
 			var c = _initConnection(!_isInitialized);
 			_isInitialized = true;
-			_connection = c;
 			// The semaphore goes to the wrapper together with the connection.
 			var w = new SQLiteConnectionWrapper(c, _semaphore);
+			_connection = w;
 			return w;
 		}
 

@@ -405,6 +405,8 @@ namespace RalsaLix.Core.Services
                         return;
 
                     var channels = await GetChannels(address, channelPlanId, useExisting: true).ConfigureAwait(false);
+                    if (channels.Count == 0)
+                        return;
 
                     var scan = new ChannelScan
                         {
@@ -438,10 +440,11 @@ namespace RalsaLix.Core.Services
                             if (!selectSuccess)
                             {
                                 Mvx.Warning("Could not switch to CH{0} - {1}", channel.ChannelNumber, channel.Index);
-                                // A failed switch does not advance index, so the same channel is
-                                // retried until it succeeds or StopScan clears IsScanning.
+                                // A failed switch moves on to the next channel, as a channel with
+                                // no reading does; StopScan still ends the scan here.
                                 if (!IsScanning)
                                     return;
+                                index += offset;
                                 continue;
                             }
 

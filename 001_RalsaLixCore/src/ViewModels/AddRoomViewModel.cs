@@ -157,6 +157,7 @@ namespace RalsaLix.Core.ViewModels
 
             // A missing template is reported through its own flag, separate from the rule-based
             // Errors.
+            TemplateRequiredVisible = false;
             if (string.IsNullOrEmpty(RoomTemplate))
             {
                 TemplateRequiredVisible = true;
@@ -165,8 +166,6 @@ namespace RalsaLix.Core.ViewModels
 
             if (!isValid)
                 return;
-			
-			TemplateRequiredVisible = false;
 
             // Empty entries are dropped, so "201,,203" gives two items; spaces around entries are
             // not trimmed.

@@ -13,7 +13,10 @@ namespace RalsaLix.Droid.Plugins
             var process = Runtime.GetRuntime().Exec("logcat -d");
             using (var streamReader = new StreamReader(process.InputStream))
             {
-                return streamReader.ReadToEnd();
+                var log = streamReader.ReadToEnd();
+                // Destroying the finished process closes its other streams too.
+                process.Destroy();
+                return log;
             }
         }
     }

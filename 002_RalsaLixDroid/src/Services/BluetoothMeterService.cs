@@ -54,7 +54,6 @@ namespace RalsaLix.Droid.Services
         /// arrives.
         /// </summary>
         private object _readLock = new object();
-        private object _writeLock = new object();
         private AcceptThread acceptThread;
 
         protected BluetoothDevice _device;
@@ -132,7 +131,7 @@ namespace RalsaLix.Droid.Services
                     {
                         // An accepted socket is handed on only while listening or connecting. In
                         // None or Connected it is closed, so at most one link is kept.
-                        lock (this)
+                        lock (_service)
                         {
                             switch (_service._state)
                             {
@@ -171,7 +170,7 @@ namespace RalsaLix.Droid.Services
                     Android.Util.Log.Debug(TAG, "cancel " + this);
                 try
                 {
-                    mmServerSocket.Close();
+                    mmServerSocket?.Close();
                 }
                 catch (Java.IO.IOException e)
                 {
@@ -275,7 +274,8 @@ namespace RalsaLix.Droid.Services
 
         /// <summary>
         /// Owns the live socket. Run collects replies into the shared buffer and Write sends
-        /// commands. It runs until a read throws, which is reported as a lost connection.
+        /// commands. It runs until a read throws, which is reported as a lost connection unless
+        /// the service has already replaced or dropped this thread.
         /// </summary>
         private class ConnectedThread : Thread
         {
@@ -343,7 +343,13 @@ namespace RalsaLix.Droid.Services
                     catch (Java.IO.IOException e)
                     {
                         Android.Util.Log.Error(TAG, "disconnected", e);
-                        _service.ConnectionLost();
+                        // A reader that Start, Connect, Connected or Stop cancelled is no longer
+                        // the service's, and leaves the state to them.
+                        lock (_service)
+                        {
+                            if (_service.connectedThread == this)
+                                _service.ConnectionLost();
+                        }
                         break;
                     }
                 }
@@ -476,6 +482,7 @@ namespace RalsaLix.Droid.Services
         private void Connected(BluetoothSocket socket, BluetoothDevice device)
         {
             Android.Util.Log.Debug(TAG, "connected");
+            _device = device;
 
             // Cancel the thread that completed the connection
             if (connectThread != null)
@@ -543,15 +550,20 @@ namespace RalsaLix.Droid.Services
             // Create temporary object
             ConnectedThread r;
             // Synchronize a copy of the ConnectedThread
-            lock(_writeLock)
+            lock(this)
             {
                 if (_state != BluetoothMeterState.Connected)
                 {
                      return;
                 }
-                // The thread reference is copied under the lock so the blocking stream write runs
-                // without holding _writeLock.
+                // The state and thread are read under the service's lock, which Start, Connect,
+                // Connected and Stop hold while they change them; the blocking stream write runs
+                // without it.
                 r = connectedThread;
+            }
+            // The buffer is cleared under the lock the reader appends under.
+            lock (_readLock)
+            {
                 _sb.Length = 0;
             }
             // Perform the write unsynchronized
@@ -574,7 +586,7 @@ namespace RalsaLix.Droid.Services
         /// <summary>
         /// Waits on a pool thread until buffered text exists, rechecking on each pulse or every 3
         /// seconds, then returns all of it and empties the buffer. It keeps waiting for as long as
-        /// nothing arrives.
+        /// nothing arrives while the link is connected; once it is not, it returns what there is.
         /// </summary>
         public async Task<string> Read()
         {
@@ -582,7 +594,7 @@ namespace RalsaLix.Droid.Services
             {
                 lock (_readLock)
                 {
-                    while(_sb.Length==0)
+                    while(_sb.Length==0 && _state == BluetoothMeterState.Connected)
                     {
                         System.Threading.Monitor.Wait(_readLock,3000);
                     }
@@ -614,7 +626,8 @@ namespace RalsaLix.Droid.Services
         public void ConnectionLost()
         {
 
-            SetState(BluetoothMeterState.Listen);
+            // Start drops the dead reader and listens again before setting Listen.
+            Start();
 
             // Send a message back to the Activity
             _messenger.Publish(new BluetoothMeterToastMessage(this, "Device connection was lost"));

@@ -329,12 +329,13 @@ namespace RalsaLix.Droid.Views
 
             var navDrawerItem = GetSelfNavDrawerItem();
 
-            // With no drawer, or no entry for this screen, the drawer view is removed from its
-            // parent. The close and open helpers then do nothing, because _drawer is null.
+            // With no drawer, or no entry for this screen, the drawer panel is removed and the
+            // content the drawer layout wraps stays. The close and open helpers then do nothing,
+            // because _drawer is null.
             if (_drawer == null || navDrawerItem == NavDrawerItem.Invalid)
             {
                 if (_drawer != null)
-                    ((ViewGroup)_drawer.Parent).RemoveView(_drawer);
+                    _drawer.RemoveView(_drawer.FindViewById(Resource.Id.navdrawer));
                 _drawer = null;
                 return;
             }
@@ -789,7 +790,7 @@ namespace RalsaLix.Droid.Views
         /// </summary>
         private void sendRegistrationIdToBackend(string registrationId)
         {
-            WebClient w = new WebClient();
+            using WebClient w = new WebClient();
             var data = new NameValueCollection();
             data["platform"] = "android";
             data["installationId"] = GetInstallationId();
@@ -803,7 +804,7 @@ namespace RalsaLix.Droid.Views
 
         private void sendNotification()
         {
-            WebClient w = new WebClient();
+            using WebClient w = new WebClient();
             var data = new NameValueCollection();
             var userName = AppSettings.Instance.UserName;
 
@@ -821,8 +822,12 @@ namespace RalsaLix.Droid.Views
         string GetInstallationId()
         {
             // The installation ID is the package name plus the Wi-Fi MAC with colons turned into
-            // dashes. It throws if the MAC is null.
-            return PackageName + "-" + GetMacAddress().Replace(":", "-");
+            // dashes. It throws if the MAC is null. Android 6 and later answer one constant MAC
+            // for every device; there the device's Android id stands in for it.
+            var macAddress = GetMacAddress();
+            if (macAddress == "02:00:00:00:00:00")
+                macAddress = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+            return PackageName + "-" + macAddress.Replace(":", "-");
         }
 
         String GetMacAddress()

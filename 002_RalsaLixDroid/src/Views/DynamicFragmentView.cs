@@ -225,24 +225,23 @@ namespace RalsaLix.Droid.Views
             // below.
             if (message.Count != 0)
             {
-                // Index 0 creates the manager and builder. The later branches reuse them, so
-                // messages must start at Index 0.
-                if (message.Index == 0)
+                // Index 0 creates the manager and builder, and so does a later message that finds
+                // none (this view was made again mid-scan). The branches below reuse them.
+                if (message.Index == 0 || _notificationBuilder == null)
                 {
                     _notifyManager = (NotificationManager)Activity.GetSystemService(Context.NotificationService);
                     _notificationBuilder = new NotificationCompat.Builder(Activity);
                     _notificationBuilder.SetContentTitle("System Scan").SetContentText("Scan in progress").SetSmallIcon(2130837687);
                 }
-                else if (message.Index == message.Count - 1)
+                if (message.Index == message.Count - 1)
                 {
                     _notificationBuilder.SetContentText("Scan complete");
                     _notificationBuilder.SetProgress(0, 0, false);
                 }
-                else
+                else if (message.Index != 0)
                 {
                     // The progress shown is one-based. With Count 5 and Index 2 the bar reads 3 of
-                    // 5. When Count is 1, Index 0 is both first and last, and only the first
-                    // branch runs.
+                    // 5. When Count is 1, Index 0 is both first and last, so the scan completes.
                     _notificationBuilder.SetProgress(message.Count, message.Index + 1, false);
                 }
                 // The fixed id makes every call replace the same notification instead of stacking
@@ -345,7 +344,8 @@ namespace RalsaLix.Droid.Views
             if (savedInstanceState != null)
             {
                 var scrollY = savedInstanceState.GetInt("ScrollY");
-                _scrollView.ScrollY = scrollY;
+                // Set once the view is laid out; before that a scroll view clamps it to zero.
+                _scrollView.Post(() => _scrollView.ScrollY = scrollY);
             }
         }
 

@@ -54,7 +54,7 @@ namespace Android.Bluetooth
                     }
                 }
             }
-            catch (IOException)
+            catch (Java.IO.IOException)
             {
             }
         }

@@ -99,6 +99,9 @@ namespace Java.Lang
         }
 
         public Stream InputStream { get; private set; }
+
+        /// <summary>Ends the process and closes its streams.</summary>
+        public void Destroy() => InputStream.Dispose();
     }
 }
 

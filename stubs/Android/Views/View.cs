@@ -95,6 +95,13 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color) => BackgroundColor = color;
 
+        /// <summary>Runs the action on the main loop, after what is queued there now (such as the layout pass).</summary>
+        public bool Post(Action action)
+        {
+            Android.App.AndroidHost.Post(action);
+            return true;
+        }
+
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 
         public virtual View FindViewById(int id) => Id == id ? this : null;
