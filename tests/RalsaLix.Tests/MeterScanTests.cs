@@ -74,6 +74,15 @@ namespace RalsaLix.Tests
             return ((MeterService)Mvx.Resolve<IMeterService>(), address);
         }
 
+        /// <summary>Stores plan 0's channels as the meter reports them, then changes them in the app's store.</summary>
+        private static void ChangeStoredChannels(MeterService meter, string address, string sql, params object[] args)
+        {
+            var channels = meter.GetChannels(address, 0);
+            DroidApp.WaitUntil(() => channels.IsCompleted);
+            using (var connection = Mvx.Resolve<ISQLiteConnectionFactory>().Create(AppSettings.Instance.Host + "/hotel.db"))
+                connection.Execute(sql, args);
+        }
+
         private static void Scan(MeterService meter, string address, string scanItemId)
         {
             var task = meter.StartScan(address, FeedType.Power, 0, scanItemId);
@@ -100,10 +109,7 @@ namespace RalsaLix.Tests
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
             var (meter, address) = Connect(app);
-            var channels = meter.GetChannels(address, 0);
-            DroidApp.WaitUntil(() => channels.IsCompleted);
-            using (var connection = Mvx.Resolve<ISQLiteConnectionFactory>().Create(AppSettings.Instance.Host + "/hotel.db"))
-                connection.Execute("delete from Channel where ChannelPlanId = ? and \"Index\" > ?", 0, 0);
+            ChangeStoredChannels(meter, address, "delete from Channel where ChannelPlanId = ? and \"Index\" > ?", 0, 0);
             app.Run("menu menu_settings", "tap connect", "tap \"ChannelMeter 3000\"", "back", "tap hotelList 0", "select floors 0", "tap rooms 0", "page roomPages 1");
 
             app.Run("tap scanButton");
@@ -149,11 +155,8 @@ namespace RalsaLix.Tests
             using var server = new ServerFixture();
             using var app = new DroidApp(server);
             var (meter, address) = Connect(app);
-            var channels = meter.GetChannels(address, 0);
-            DroidApp.WaitUntil(() => channels.IsCompleted);
             // The stored plan now names a channel that the meter never reports for that index.
-            using (var connection = Mvx.Resolve<ISQLiteConnectionFactory>().Create(AppSettings.Instance.Host + "/hotel.db"))
-                connection.Execute("update Channel set ChannelNumber = ? where ChannelPlanId = ? and \"Index\" = ?", "99", 0, 1);
+            ChangeStoredChannels(meter, address, "update Channel set ChannelNumber = ? where ChannelPlanId = ? and \"Index\" = ?", "99", 0, 1);
 
             Scan(meter, address, "mismatch");
 
