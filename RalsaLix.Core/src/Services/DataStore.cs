@@ -33,12 +33,11 @@ namespace RalsaLix.Core.Services
 				_semaphore.WaitOne();
 			}
 			// Passes true only on the first call, so one-time setup runs once.
-			var c = _initConnection(!_isInitialized);
+			var connection = _initConnection(!_isInitialized);
 			_isInitialized = true;
 			// The semaphore goes to the wrapper together with the connection.
-			var w = new SQLiteConnectionWrapper(c, _semaphore);
-			_connection = w;
-			return w;
+			_connection = new SQLiteConnectionWrapper(connection, _semaphore);
+			return _connection;
 		}
 
 	}

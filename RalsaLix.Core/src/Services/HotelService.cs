@@ -385,7 +385,7 @@ namespace RalsaLix.Core.Services
 			if (Interlocked.Exchange(ref _isSyncing, 1) == 1)
 				return;
 			Mvx.Trace("Sync: " + hotelId + " " + mode);
-			Announce(new SyncStartedMesssage(this));
+			Announce(new SyncStartedMessage(this));
 			try
 			{
 				await SendQueued().ConfigureAwait(false);
@@ -406,7 +406,7 @@ namespace RalsaLix.Core.Services
 			{
 				_isSyncing = 0;
 				Mvx.Trace("Sync: done");
-				Announce(new SyncCompletedMesssage(this));
+				Announce(new SyncCompletedMessage(this));
 			}
 		}
 

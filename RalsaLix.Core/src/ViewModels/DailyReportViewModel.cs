@@ -131,7 +131,6 @@ namespace RalsaLix.Core.ViewModels
 
         private void DoAddNote()
         {
-            var note = new Note();
             // A null NoteId tells the editor to create a note rather than load one.
             ShowViewModel<EditNoteViewModel>(new EditNoteViewModel.Nav { HotelId = HotelId, NoteId = null });
         }

@@ -34,11 +34,11 @@ namespace RalsaLix.Core.ViewModels
             var messenger = Mvx.Resolve<IMvxMessenger>();
 
 			// Sync messages are handled on the main thread because they update bound button text.
-			this._syncStarted = messenger.SubscribeOnMainThread<SyncStartedMesssage>(message => { 
+			this._syncStarted = messenger.SubscribeOnMainThread<SyncStartedMessage>(message => { 
 				this.SyncButtonText = "SYNCING...";
 			} );
 
-			this._syncCompleted = messenger.SubscribeOnMainThread<SyncCompletedMesssage>(message => { 
+			this._syncCompleted = messenger.SubscribeOnMainThread<SyncCompletedMessage>(message => { 
 				this.SyncButtonText = "SYNC";
                 // Detaches the trace hook installed by DebugSyncCommand, so log lines stop after
                 // the sync completes.

@@ -199,8 +199,7 @@ namespace RalsaLix.Core.ViewModels
                 // A new command is built on every read of this property.
                 return new MvxCommand<BarcodeCommandInfo>(async info =>
                 {
-                    var scanResult = await _scanner.ReadAsync();
-                    var result = scanResult;
+                    var result = await _scanner.ReadAsync();
 
                     if (!result.Success)
                     {

@@ -64,14 +64,14 @@ namespace RalsaLix.Core.ViewModels
 			}
 		}
 
-		private IList<Message> _notesList;
+		private IList<Message> _messagesList;
 
 		public IList<Message> MessagesList
 		{
-			get { return _notesList; }
+			get { return _messagesList; }
 			set
 			{
-				_notesList = value;
+				_messagesList = value;
 				RaisePropertyChanged(() => MessagesList);
 			}
 		}

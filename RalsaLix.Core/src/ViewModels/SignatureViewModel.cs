@@ -53,10 +53,10 @@ namespace RalsaLix.Core.ViewModels
 			// The first two hex characters of the GUID form the subfolder, e.g. "3f2a…jpg" is
 			// saved under Images/Photos/3f. This spreads files over at most 256 folders.
 			var subfolder = fileName.Substring(0, 2);
-			var PhotoPath = fileService.PathCombine("Images/Photos", subfolder);
-			fileService.EnsureFolderExists(PhotoPath);
+			var folder = fileService.PathCombine("Images/Photos", subfolder);
+			fileService.EnsureFolderExists(folder);
 
-			var photoFilename = fileService.PathCombine(PhotoPath, fileName);
+			var photoFilename = fileService.PathCombine(folder, fileName);
 			fileService.WriteFile(photoFilename, memoryStream.ToArray());
 
 			// Published before Close so subscribers get the path while this view model is still

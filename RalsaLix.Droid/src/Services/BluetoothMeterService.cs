@@ -545,7 +545,7 @@ namespace RalsaLix.Droid.Services
         /// <summary>
         /// Bytes are dropped unless the state is Connected.
         /// </summary>
-        public void Write(byte[] out1)
+        public void Write(byte[] buffer)
         {
             // Create temporary object
             ConnectedThread r;
@@ -567,7 +567,7 @@ namespace RalsaLix.Droid.Services
                 _sb.Length = 0;
             }
             // Perform the write unsynchronized
-            r.Write(out1);
+            r.Write(buffer);
         }
 
         public void Write(string s)
@@ -590,7 +590,7 @@ namespace RalsaLix.Droid.Services
         /// </summary>
         public async Task<string> Read()
         {
-            var s = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 lock (_readLock)
                 {
@@ -598,16 +598,13 @@ namespace RalsaLix.Droid.Services
                     {
                         System.Threading.Monitor.Wait(_readLock,3000);
                     }
-                    {
-                        var s1 =  _sb.ToString();
-                        _sb.Length = 0;
-                        // Every LF becomes CR LF, e.g. "12.3\n" becomes "12.3\r\n", while an
-                        // existing "\r\n" becomes "\r\r\n".
-                        return s1.Replace("\n", "\r\n");
-                    }
+                    var text = _sb.ToString();
+                    _sb.Length = 0;
+                    // Every LF becomes CR LF, e.g. "12.3\n" becomes "12.3\r\n", while an
+                    // existing "\r\n" becomes "\r\r\n".
+                    return text.Replace("\n", "\r\n");
                 }
             }).ConfigureAwait(false);
-            return s;
         }
 
         /// <summary>

@@ -22,13 +22,13 @@ namespace RalsaLix.Core.Services.Messages
 		public MessagesChangedMessage(object sender) : base(sender) { }
 	}
 
-	public class SyncStartedMesssage : MvxMessage
+	public class SyncStartedMessage : MvxMessage
 	{
-		public SyncStartedMesssage(object sender) : base(sender) { }
+		public SyncStartedMessage(object sender) : base(sender) { }
 	}
 
-	public class SyncCompletedMesssage : MvxMessage
+	public class SyncCompletedMessage : MvxMessage
 	{
-		public SyncCompletedMesssage(object sender) : base(sender) { }
+		public SyncCompletedMessage(object sender) : base(sender) { }
 	}
 }
