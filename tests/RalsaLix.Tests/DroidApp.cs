@@ -7,7 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Microsoft.AspNetCore.Builder;
+using Cirrious.MvvmCross.Plugins.Messenger;
 using RalsaLix.Core.Services;
+using RalsaLix.Core.Services.Messages;
 using RalsaLix.Host;
 using RalsaLix.Server;
 using Xunit;
@@ -72,12 +74,18 @@ namespace RalsaLix.Tests
         /// <summary>Runs the host's commands; the screen after the last.</summary>
         public string Run(params string[] commands) => commands.Select(Screen.Execute).ToList().Last();
 
-        /// <summary>The Sync menu item once the sync under way has ended (a second one would be dropped), and the screen once it has run.</summary>
+        /// <summary>The Sync menu item once the sync under way has ended (a second one would be dropped), and the screen once the sync it starts has ended.</summary>
         public string Sync()
         {
             WaitUntil(() => !Cirrious.CrossCore.Mvx.Resolve<IHotelService>().IsSyncing);
+            var messenger = Cirrious.CrossCore.Mvx.Resolve<IMvxMessenger>();
+            bool started = false, ended = false;
+            var startedToken = messenger.Subscribe<SyncStartedMessage>(_ => started = true);
+            var endedToken = messenger.Subscribe<SyncCompletedMessage>(_ => ended = started);
             Run("menu menu_sync");
-            WaitUntil(() => !Cirrious.CrossCore.Mvx.Resolve<IHotelService>().IsSyncing);
+            WaitUntil(() => ended);
+            messenger.Unsubscribe<SyncStartedMessage>(startedToken);
+            messenger.Unsubscribe<SyncCompletedMessage>(endedToken);
             AndroidHost.Settle();
             return Screen.Render();
         }
