@@ -195,8 +195,8 @@ namespace RalsaLix.Droid.Views
         private void SetupToolbar()
         {
             _toolbar = this.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
-            ((AppCompatActivity)this).SetSupportActionBar(_toolbar);
-            ((AppCompatActivity)this).SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+            SetSupportActionBar(_toolbar);
+            SupportActionBar.SetDisplayHomeAsUpEnabled(true);
         }
 
         private void RegisterNotification()
@@ -300,7 +300,7 @@ namespace RalsaLix.Droid.Views
                     ViewModel.SignoutCommand.Execute(null);
                     return true;
                 case Resource.Id.menu_status:
-                    ((BaseViewModel)this.ViewModel).ShowDebugCommand.Execute(null);
+                    ViewModel.ShowDebugCommand.Execute(null);
                     return true;
             }
 
@@ -768,7 +768,7 @@ namespace RalsaLix.Droid.Views
                     .PackageManager
                     .GetPackageInfo(context.PackageName, 0);
                 // VersionCode is the integer build number. Stored registrations are tied to it.
-                return (int)packageInfo.VersionCode;
+                return packageInfo.VersionCode;
             }
             catch (Android.Content.PM.PackageManager.NameNotFoundException e)
             {

@@ -134,11 +134,11 @@ namespace RalsaLix.Droid.Views
                     case "signature":
                         // Photo and signature share the same child view ids. Only the inflated
                         // layout and the take-button command differ.
-                        var layoutId = type == "photo" ? 2130903115 : 2130903123;
+                        var layoutId = type == "photo" ? Resource.Layout.photo_control : Resource.Layout.signature_control;
                         var photoLayout = BuildPhotoLayout(_layout, inflater, layoutId, id, label);
-                        var takeButton = photoLayout.FindViewById<ImageButton>(2131296452);
-                        var galleryButton = photoLayout.FindViewById<ImageButton>(2131296453);
-                        var imageView = photoLayout.FindViewById<ImageView>(2131296377);
+                        var takeButton = photoLayout.FindViewById<ImageButton>(Resource.Id.takeButton);
+                        var galleryButton = photoLayout.FindViewById<ImageButton>(Resource.Id.galleryButton);
+                        var imageView = photoLayout.FindViewById<ImageView>(Resource.Id.imageView);
                         if (type == "signature")
                         {
                             _set.Bind(takeButton).For("Click").To(vm => vm.SignatureCommand).WithConversion("CommandParameter", id);
@@ -187,7 +187,7 @@ namespace RalsaLix.Droid.Views
                         var scanItemId = VM.RoomId + "/meter/" + tabId + "/" + id;
                         // BuildGraphView registers the graph under scanItemId before the lookup
                         // below, so that indexer cannot miss.
-                        var scanButton = BuildGraphView(_layout, inflater, scanItemId).FindViewById<Button>(2131296391);
+                        var scanButton = BuildGraphView(_layout, inflater, scanItemId).FindViewById<Button>(Resource.Id.scanButton);
                         _set.Bind(scanButton).For("Click").To(vm => vm.ScanCommand).WithConversion("CommandParameter", scanItemId);
                         _set.Bind(scanButton).For("Text").To(vm => vm.ScanStatus);
                         // A stored scan, if any, is shown at once, so the graph is not blank until
@@ -231,7 +231,7 @@ namespace RalsaLix.Droid.Views
                 {
                     _notifyManager = (NotificationManager)Activity.GetSystemService(Context.NotificationService);
                     _notificationBuilder = new NotificationCompat.Builder(Activity);
-                    _notificationBuilder.SetContentTitle("System Scan").SetContentText("Scan in progress").SetSmallIcon(2130837687);
+                    _notificationBuilder.SetContentTitle("System Scan").SetContentText("Scan in progress").SetSmallIcon(Resource.Drawable.ic_scan_notification);
                 }
                 if (message.Index == message.Count - 1)
                 {
@@ -447,14 +447,14 @@ namespace RalsaLix.Droid.Views
             // The five-argument Spinner constructor with a style resource is only used from
             // Lollipop on. Older versions get the default style.
             var spinner = Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop
-                ? new Spinner(parentView.Context, null, 0, 2131492890, SpinnerMode.Dropdown)
+                ? new Spinner(parentView.Context, null, 0, Resource.Style.SpinnerStyle, SpinnerMode.Dropdown)
                 : new Spinner(parentView.Context);
             var layoutParams = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             var padding = spinner.DipsToPixels(8f);
             spinner.SetPadding(padding, padding, padding, padding * 2);
             spinner.LayoutParameters = layoutParams;
-            // ArrayAdapter takes an IList here, so the string array is cast rather than copied.
-            var adapter = new ArrayAdapter(parentView.Context, 2130903128, (System.Collections.IList)items);
+            // ArrayAdapter takes the string array itself as its IList, not a copy.
+            var adapter = new ArrayAdapter(parentView.Context, Resource.Layout.spinner_item, items);
             spinner.Adapter = adapter;
             spinner.Focusable = true;
             parentView.AddView(spinner);
@@ -466,8 +466,8 @@ namespace RalsaLix.Droid.Views
             // The layout is inflated without a parent, so the root's layout params from XML are
             // not applied. The view is added to parentView explicitly afterwards.
             var view = inflater.Inflate(layoutId, null);
-            view.FindViewById<TextView>(2131296451).Text = caption;
-            var imageView = view.FindViewById<ImageView>(2131296377);
+            view.FindViewById<TextView>(Resource.Id.caption).Text = caption;
+            var imageView = view.FindViewById<ImageView>(Resource.Id.imageView);
             // Registering by control id here lets SetImageView and OnPictureTaken find the view
             // later. A duplicate id overwrites the earlier entry.
             _imageViews[name] = imageView;
@@ -510,8 +510,8 @@ namespace RalsaLix.Droid.Views
 
         private View BuildGraphView(ViewGroup parentView, LayoutInflater inflater, string scanId)
         {
-            var view = inflater.Inflate(2130903086, null);
-            var graphView = view.FindViewById<GraphView>(2131296390);
+            var view = inflater.Inflate(Resource.Layout.meter_graph, null);
+            var graphView = view.FindViewById<GraphView>(Resource.Id.graphView);
             _graphViews[scanId] = graphView;
             parentView.AddView(view);
             return view;
@@ -531,11 +531,11 @@ namespace RalsaLix.Droid.Views
             // but is still bound below as plain text.
             if (barcodeType == "1d")
             {
-                barcodeButton.SetImageResource(2130837621);
+                barcodeButton.SetImageResource(Resource.Drawable.ic_barcode);
             }
             else if (barcodeType == "qr" || barcodeType == "PellatraQrCode")
             {
-                barcodeButton.SetImageResource(2130837622);
+                barcodeButton.SetImageResource(Resource.Drawable.ic_qrcode);
             }
 
             // For this type, the field shows the Json property named by macAddressProperty,

@@ -23,7 +23,7 @@ namespace RalsaLix.Droid.Views
             view.ContentDescription = "";
             // ImportantForAccessibility exists only from API 16 (Jelly Bean). Older versions get
             // only the clickable, focusable and description changes.
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 view.ImportantForAccessibility = ImportantForAccessibility.No;
             }

@@ -284,6 +284,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        JellyBean = 16,
         Lollipop = 21,
         LollipopMr1 = 22
     }

@@ -39,9 +39,9 @@ namespace RalsaLix.Droid.Helpers.Graphics
             Display display = windowManager.DefaultDisplay;
             Point size = new Point();
             display.GetSize(size);
-            // -1 is MATCH_PARENT, approximated here by the screen size.
-            if (targetW == -1) targetW = size.X;
-            if (targetH == -1) targetH = size.Y;
+            // MATCH_PARENT is approximated here by the screen size.
+            if (targetW == ViewGroup.LayoutParams.MatchParent) targetW = size.X;
+            if (targetH == ViewGroup.LayoutParams.MatchParent) targetH = size.Y;
 
             // Get the dimensions of the bitmap
             BitmapFactory.Options bmOptions = new BitmapFactory.Options();
